@@ -1,0 +1,10 @@
+namespace JPK.Models
+{
+    /// <summary>
+    /// Settings model. It holds only the interface language.
+    /// </summary>
+    class UstawieniaModel
+    {
+        public string Language { get; set; }
+    }
+}
