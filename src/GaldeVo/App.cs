@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Globalization;
 using System.Threading;
+using JPK;
 using JPK.App.Creator;
 
 namespace GaldeVo

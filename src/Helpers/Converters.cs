@@ -8,7 +8,7 @@ namespace JPK.Helpers
     /// </summary>
     public static class Converters
     {
-        public static double ToDouble(string value)
+        public static double ToDouble(this string value)
         {
             if (value == null)
                 return 0;

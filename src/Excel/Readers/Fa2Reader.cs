@@ -332,7 +332,7 @@ namespace JPK.Excel.Readers
                 double sum = 0;
 
                 // Columns B to K map to indices 0 to 9. Every field except P_2B is optional here.
-                object[,] arr = worksheet.GetRange("B5:K" + lastRowId);
+                object[,] arr = worksheet.GetRangeAsArray("B5:K" + lastRowId);
                 object[,] arrErr = new object[arr.GetLength(0), 2];
 
                 for (int i = 0; i < arr.GetLength(0); i++)

@@ -115,7 +115,7 @@ namespace JPK.Excel.Readers
             // A value in any of E16 to E21 switches the whole address to the foreign layout and
             // leaves the domestic cells E7 to E14 unread. When all six are empty, the domestic
             // address is used and the country is fixed to PL.
-            if (!string.IsNullOrEmpty(worksheet.GetRange("E16")) || !string.IsNullOrEmpty(worksheet.GetRange("E17")) || !string.IsNullOrEmpty(worksheet.GetRange("E18")) || !string.IsNullOrEmpty(worksheet.GetRange("E19")) || !string.IsNullOrEmpty(worksheet.GetRange("E20")) || !string.IsNullOrEmpty(worksheet.GetRange("E21")))
+            if (!string.IsNullOrEmpty(worksheet.GetRange("E16")?.ToString()) || !string.IsNullOrEmpty(worksheet.GetRange("E17")?.ToString()) || !string.IsNullOrEmpty(worksheet.GetRange("E18")?.ToString()) || !string.IsNullOrEmpty(worksheet.GetRange("E19")?.ToString()) || !string.IsNullOrEmpty(worksheet.GetRange("E20")?.ToString()) || !string.IsNullOrEmpty(worksheet.GetRange("E21")?.ToString()))
             {
                 model.Podmiot.ZagranicznyKodKraju = JPK.TypeConverter.JpkString.ToString(worksheet.GetRange("E16"), "Adres zagraniczny - Kod Kraju", true, ref err);
                 model.Podmiot.ZagranicznyKodPocztowy = JPK.TypeConverter.JpkString.ToString(worksheet.GetRange("E17"), "Adres zagraniczny - Kod Pocztowy", false, ref err);
@@ -328,7 +328,7 @@ namespace JPK.Excel.Readers
                     lastRowId = firstRowId + AppConfig.DemoCreatorLinesNo;
 
                 double sumaFaktur = 0.0;
-                object[,] rows = FaWiersz.GetRange($"B{firstRowId + 1}:K{lastRowId}");
+                object[,] rows = FaWiersz.GetRangeAsArray($"B{firstRowId + 1}:K{lastRowId}");
                 object[,] error = new object[rows.GetLength(0), 2];
 
                 for (int i = 0; i < rows.GetLength(0); i++)
@@ -395,7 +395,7 @@ namespace JPK.Excel.Readers
                 if (AppConfig.Client.IsDemo && lastRowId > firstRowId + AppConfig.DemoCreatorLinesNo)
                     lastRowId = firstRowId + AppConfig.DemoCreatorLinesNo;
 
-                object[,] rows = Zamowienie.GetRange($"B{firstRowId + 1}:J{lastRowId}");
+                object[,] rows = Zamowienie.GetRangeAsArray($"B{firstRowId + 1}:J{lastRowId}");
                 object[,] error = new object[rows.GetLength(0), 2];
 
                 double sumaZamowienia = 0.0;

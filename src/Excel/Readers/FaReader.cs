@@ -342,7 +342,7 @@ namespace JPK.Excel.Readers
                 double wartoscWierszyFaktur = 0;
                 // Array column 0 is sheet column B, and the range ends at column K (index 9,
                 // P_12).
-                object[,] range = worksheet.GetRange("B5:K" + lastRow);
+                object[,] range = worksheet.GetRangeAsArray("B5:K" + lastRow);
 
                 object[,] rangeResult = new object[range.GetLength(0), 2];
 

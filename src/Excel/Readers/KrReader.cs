@@ -174,7 +174,7 @@ namespace JPK.Excel.Readers
 				}
 
 				// Columns B to R give 17 values per row, indexed 0 to 16 below in sheet order.
-				object[,] oRange = ws.GetRange("B5:R" + lineNo);
+				object[,] oRange = ws.GetRangeAsArray("B5:R" + lineNo);
 				// One report cell per data row, filled with that row's error text for column A.
 				object[,] report = new object[oRange.GetLength(0), 1];
 				for (int i = 0; i < oRange.GetLength(0); i++)

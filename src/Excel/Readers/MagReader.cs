@@ -569,4 +569,9 @@ namespace JPK.Excel.Readers
         }
 
     }
+
+    /// <summary>
+    /// Pozycje arkuszy w szablonie JPK_MAG.
+    /// </summary>
+    internal enum LP { Naglowek = 1, PzWartosc = 2, PzWiersz = 3, WzWartosc = 4, WzWiersz = 5, RwWartosc = 6, RwWiersz = 7, MmWartosc = 8, MmWiersz = 9, Walidacja = 10 }
 }

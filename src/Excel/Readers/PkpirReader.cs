@@ -211,7 +211,7 @@ namespace JPK.Excel.Readers
                 // Columns C to S map to data indexes 0 to 16, so data[i, 7] is column J and
                 // data[i, 12] is column O; those two are not read because K_9 and K_14 are
                 // recomputed and written back there.
-                object[,] data = worksheet.GetRange("C5:S" + rowMax);
+                object[,] data = worksheet.GetRangeAsArray("C5:S" + rowMax);
                 object[,] noRange = new object[data.GetLength(0), 2];
                 object[,] K_9Range = new object[data.GetLength(0), 1];
                 object[,] K_14Range = new object[data.GetLength(0), 1];

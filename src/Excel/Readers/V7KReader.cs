@@ -437,7 +437,7 @@ namespace JPK.Excel.Readers
 
                 double POdatekNalezny = 0;
                 // Columns C to T give 18 cells per row; index 17 is the margin amount.
-                object[,] zakupSheetCells = zakupSheet.GetRange("C6:T" + lastRowId);
+                object[,] zakupSheetCells = zakupSheet.GetRangeAsArray("C6:T" + lastRowId);
                 object[,] noColZakup = new object[zakupSheetCells.GetLength(0), 2];
 
                 for (int index = 0; index < zakupSheetCells.GetLength(0); index++)

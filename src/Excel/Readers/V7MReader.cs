@@ -458,7 +458,7 @@ namespace JPK.Excel.Readers
 
                 // The range C:T gives 18 columns, indices 0 to 17, with the same offsets as on the
                 // sales sheet.
-                object[,] o = w.GetRange("C6:T" + liczbaWierszy);
+                object[,] o = w.GetRangeAsArray("C6:T" + liczbaWierszy);
 
                 object[,] errorsColumns = new object[o.GetLength(0),2]; // i 2 bo chcemy zapisac kolumny A i B 
 

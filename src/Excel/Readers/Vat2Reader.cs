@@ -285,7 +285,7 @@ namespace JPK.Excel.Readers {
                 double K_47 = 0;// zakup podstawowa - efekt
                 // C5:P spans 14 columns, so row indices run 0 to 13; the K_ indices below depend
                 // on this starting at column C.
-                object[,] zakup = sheet.GetRange("C5:P" + rows);
+                object[,] zakup = sheet.GetRangeAsArray("C5:P" + rows);
                 object[,] noLp = new object[zakup.GetLength(0), 2];
                 for (int i = 0; i < zakup.GetLength(0); i++) {
                     string column = "";

@@ -303,7 +303,7 @@ namespace JPK.Excel.Readers
 
                 double K46 = 0;
                 // Columns C through P give 14 columns, indexed 0 to 13 below.
-                object[,] o = ws.GetRange("C5:P" + end);
+                object[,] o = ws.GetRangeAsArray("C5:P" + end);
                 object[,] error = new object[o.GetLength(0), 2];
                 for (int i = 0; i < o.GetLength(0); i++)
                 {

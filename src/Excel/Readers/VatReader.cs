@@ -316,7 +316,7 @@ namespace JPK.Excel.Readers
 
                 double sum = 0;
                 // C..N is 12 columns, indexed 0 to 11.
-                object[,] data = excelWorkSheet.GetRange("C5:N" + lastRowId);
+                object[,] data = excelWorkSheet.GetRangeAsArray("C5:N" + lastRowId);
                 object[,] showValue = new object[data.GetLength(0), 2];
                 for (int i = 0; i < data.GetLength(0); i++)
                 {

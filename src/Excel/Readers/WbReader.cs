@@ -180,7 +180,7 @@ namespace JPK.Excel.Readers
                 {
                     lastRow = 4 + AppConfig.DemoCreatorLinesNo;
                 }
-                object[,] data = worksheet.GetRange("C5:F" + lastRow);
+                object[,] data = worksheet.GetRangeAsArray("C5:F" + lastRow);
 
                 var id = new object[data.GetLength(0), 2];
                 var finaba = new object[data.GetLength(0), 1];

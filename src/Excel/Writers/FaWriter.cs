@@ -1,3 +1,4 @@
+using JPK.Helpers;
 using JPK.Models.FA;
 using JPK.TypeConverter;
 using OfficeOpenXml;
@@ -20,7 +21,7 @@ namespace JPK.Excel.Writers
     public FaWriter(String xlsxPath)
     {
       this.xlsxPath = xlsxPath;
-            excelPackage = Helpers.Helper.OpenTemplate(Helpers.JpkProp.Values[Helpers.JpkType.FA].ExcelTempPath);
+            excelPackage = Helper.OpenTemplate(Helpers.JpkProp.Values[Helpers.JpkType.FA].ExcelTempPath);
             excelWorkBook = excelPackage.Workbook;
     }
     public override String TestData()

@@ -1,4 +1,3 @@
-using JPK.Excel.Configs;
 using JPK.Helpers;
 using JPK.Models.V7K;
 using OfficeOpenXml;
@@ -84,7 +83,7 @@ namespace JPK.Excel.Writers
             {
                 // The range is D to F, so index 0 is column D and index 2 is column F of the
                 // purchase sheet.
-                object[,] data_Z = excelWorkSheet_Z.GetRange("D6:F" + last_row_Z);
+                object[,] data_Z = excelWorkSheet_Z.GetRangeAsArray("D6:F" + last_row_Z);
                 for (int i = 0; i < data_Z.GetLength(0); i++)
                 {
                     // The key joins column F, a localized separator and column D. A document

@@ -106,7 +106,7 @@ namespace JPK.Excel.Writers
             if (lz > 4)
             {
                 //Wartrość maksymalna zmiennych
-                object[,] valueArray = wsZakup.GetRange($"D6:F{lz}");
+                object[,] valueArray = wsZakup.GetRangeAsArray($"D6:F{lz}");
 
                 for (int i = 0; i <= valueArray.GetLength(0) - 1; i++)
                 {

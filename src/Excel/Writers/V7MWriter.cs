@@ -78,7 +78,7 @@ namespace JPK.Excel.Writers
             {   
                 // Columns D to F are read as one block. Index 0 is column D and index 2 is column
                 // F; column E is read but not used in the key.
-                object[,] range = excelWorkSheet.GetRange($"D6:F{lastRow}");
+                object[,] range = excelWorkSheet.GetRangeAsArray($"D6:F{lastRow}");
                 for (int i = 0; i < range.GetLength(0); i++)
                 {             
                     // The separator comes from the language resources, so every row gets the same

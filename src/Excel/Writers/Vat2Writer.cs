@@ -42,7 +42,7 @@ namespace JPK.Excel.Writers
 			group x by x into g
 			where g.Count<string>() > 1
 			select g.Key).ToList<string>();
-			Writer.CloseWorkSheet(workSheet);
+			this.CloseWorkSheet(workSheet);
 			if (list2.Count == 0)
 			{
 				return null;
@@ -61,7 +61,7 @@ namespace JPK.Excel.Writers
 			{
 				// Same layout as the sales sheet: index 3 is column F (DowodZakupu) and index 0 is
 				// column C (NrDostawcy).
-				object[,] array = workSheet.GetRange("C5:N" + lastRowId);
+				object[,] array = workSheet.GetRangeAsArray("C5:N" + lastRowId);
 				for (int i = 0; i < array.GetLength(0); i++)
 				{
 					// The key joins the document number, a localized separator and the supplier
@@ -74,7 +74,7 @@ namespace JPK.Excel.Writers
 			group x by x into g
 			where g.Count<string>() > 1
 			select g.Key).ToList<string>();
-			Writer.CloseWorkSheet(workSheet);
+			this.CloseWorkSheet(workSheet);
 			if (list2.Count == 0)
 			{
 				return null;
@@ -119,7 +119,7 @@ namespace JPK.Excel.Writers
 			}
 			ExcelWorksheet workSheet = base.getWorkSheet(this.excelWorkBook, 1, "Nagłówek");
 			workSheet.Protection.IsProtected = false;
-			Writer.AddDemoMessage(workSheet);
+			this.AddDemoMessage(workSheet);
 			workSheet.Cells[5, 2].Value = this.model.Naglowek.KodFormularza.Value;
 			workSheet.Cells[6, 2].Value = this.model.Naglowek.KodFormularza.KodSystemowy;
 			workSheet.Cells[7, 2].Value = this.model.Naglowek.KodFormularza.WersjaSchemy;
@@ -145,7 +145,7 @@ namespace JPK.Excel.Writers
 			workSheet.Cells[12, 5].Value = this.model.Podmiot.Miejscowosc;
 			workSheet.Cells[13, 5].Value = this.model.Podmiot.KodPocztowy;
 			workSheet.Cells[14, 5].Value = this.model.Podmiot.Poczta;
-			Writer.CloseWorkSheet(workSheet);
+			this.CloseWorkSheet(workSheet);
 		}
 		private void saveWalidacja()
 		{
@@ -158,14 +158,14 @@ namespace JPK.Excel.Writers
 				return;
 			}
 			workSheet.Protection.IsProtected = false;
-			Writer.SetCellIFNotNull(workSheet, 2, 2, this.model.Naglowek.Error);
-			Writer.SetCellIFNotNull(workSheet, 3, 2, this.model.Podmiot.Error);
-			Writer.SetCellIFNotNull(workSheet, 5, 2, this.model.SprzedazCtrl.Error);
-			Writer.SetCellIFNotNull(workSheet, 7, 2, this.model.ZakupCtrl.Error);
+			this.SetCellIFNotNull(workSheet, 2, 2, this.model.Naglowek.Error);
+			this.SetCellIFNotNull(workSheet, 3, 2, this.model.Podmiot.Error);
+			this.SetCellIFNotNull(workSheet, 5, 2, this.model.SprzedazCtrl.Error);
+			this.SetCellIFNotNull(workSheet, 7, 2, this.model.ZakupCtrl.Error);
 			// Rows 2 to 7 cover every error cell written above, including the gaps at rows 4 and
 			// 6.
 			workSheet.RangeWrape("B2:B7", false);
-			Writer.CloseWorkSheet(workSheet);
+			this.CloseWorkSheet(workSheet);
 		}
 		private void saveSprzedaz()
 		{
@@ -186,9 +186,9 @@ namespace JPK.Excel.Writers
 			}
 			// Row 2, columns A and B hold the control totals, which are written even when there
 			// are no rows.
-			Writer.SetCellIFNotNull(workSheet, 2, 1, this.model.SprzedazCtrl.LiczbaWierszySprzedazy);
-			Writer.SetCellIFNotNull(workSheet, 2, 2, this.model.SprzedazCtrl.PodatekNalezny);
-			Writer.CloseWorkSheet(workSheet);
+			this.SetCellIFNotNull(workSheet, 2, 1, this.model.SprzedazCtrl.LiczbaWierszySprzedazy);
+			this.SetCellIFNotNull(workSheet, 2, 2, this.model.SprzedazCtrl.PodatekNalezny);
+			this.CloseWorkSheet(workSheet);
 		}
 		private void saveZakup()
 		{
@@ -202,9 +202,9 @@ namespace JPK.Excel.Writers
 				workSheet.SetRangeValue("A" + startInsertRow + ":P" + (this.model.Zakup.Count + startInsertRow - 1), zakup);
 				workSheet.RangeWrape("A" + startInsertRow + ":A" + (this.model.Zakup.Count + startInsertRow - 1), false);
 			}
-			Writer.SetCellIFNotNull(workSheet, 2, 1, this.model.ZakupCtrl.LiczbaWierszyZakupow);
-			Writer.SetCellIFNotNull(workSheet, 2, 2, this.model.ZakupCtrl.PodatekNaliczony);
-			Writer.CloseWorkSheet(workSheet);
+			this.SetCellIFNotNull(workSheet, 2, 1, this.model.ZakupCtrl.LiczbaWierszyZakupow);
+			this.SetCellIFNotNull(workSheet, 2, 2, this.model.ZakupCtrl.PodatekNaliczony);
+			this.CloseWorkSheet(workSheet);
 		}
 		private object[,] getSprzedaz()
 		{

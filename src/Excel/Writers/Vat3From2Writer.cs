@@ -1,4 +1,3 @@
-using JPK.Excel.Helpers;
 using JPK.Helpers;
 using JPK.Models.VAT2;
 using JPK.TypeConverter;
@@ -83,7 +82,7 @@ namespace JPK.Excel.Writers
 
             if (lastView > 4)
             {
-                Object[,] tmp = ws.GetRange("C5:N" + lastView);
+                Object[,] tmp = ws.GetRangeAsArray("C5:N" + lastView);
                 for (int i = 0; i < tmp.GetLength(0); i++)
                 {
                     // The localized separator sits between the two parts so the reported key reads
@@ -311,4 +310,14 @@ namespace JPK.Excel.Writers
             return values;
         }
     }
+
+    /// <summary>
+    /// Kolumny arkusza sprzedaży szablonu JPK_VAT (3).
+    /// </summary>
+    internal enum SprzedazColMap { Number = 1, NrKontrahenta, NazwaKontrahenta, AdresKontrahenta, DowodSprzedazy, DataWystawienia, DataSprzedazy, K_10, K_11, K_12, K_13, K_14, K_15_B, K_16, K_17_B, K_18, K_19_B, K_20, K_21, K_22, K_23_B, K_24, K_25_B, K_26, K_27_B, K_28, K_29_B, K_30, K_31, K_32_B, K_33, K_34_B, K_35, K_36_B, K_37, K_38, NALEZNY }
+
+    /// <summary>
+    /// Kolumny arkusza zakupów szablonu JPK_VAT (3).
+    /// </summary>
+    internal enum ZakupColMap { Number = 1, NrDostawcy, NazwaDostawcy, AdresDostawcy, DowodZakupu, DataZakupu, DataWplywu, K_43, K_44, K_45_B, K_46, K_47, K_48, K_49, K_50 }
 }

@@ -1,13 +1,6 @@
-using JPK.Excel.Builders.Vat7K;
-using JPK.Excel.Builders.Vat71;
 using JPK.Helpers;
-using JPK.Models.V71;
 using JPK.Models.V7K;
 using JPK.TypeConverter;
-using JPK.Validators;
-using JPK.Validators.JpkStructure;
-using JPK.Validators.JpkStructure.V7K;
-using JPK.Validators.JpkStructure.V7M;
 using OfficeOpenXml;
 using OfficeOpenXml.Style;
 using System;
@@ -71,7 +64,7 @@ namespace JPK.Excel.Writers
             List<string> duplikats = new List<string>();
             if (alllastrow > 4)
             {
-                object[,] range = worksheet.GetRange("C5:N" + alllastrow);
+                object[,] range = worksheet.GetRangeAsArray("C5:N" + alllastrow);
                 for (int row = 0; row < range.GetLength(0); row++)
                 {
                     // A purchase key joins the document number (column F) with the localized

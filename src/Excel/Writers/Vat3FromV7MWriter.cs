@@ -63,7 +63,7 @@ namespace JPK.Excel.Writers
             List<String> v = new List<string>();
             if (iLastRow > 4)
             {
-                object[,] values = sheet.GetRange("C5:N" + iLastRow);
+                object[,] values = sheet.GetRangeAsArray("C5:N" + iLastRow);
                 for (int i = 0; i < values.GetLength(0); i++)
                 {
                     // The key joins the document number (column F) and the supplier number (column

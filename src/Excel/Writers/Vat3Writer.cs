@@ -76,7 +76,7 @@ namespace JPK.Excel.Writers
             {
                 // Only columns C..N are read here, which is enough to reach both key columns C and
                 // F.
-                object[,] arraySp = sheet.GetRange("C5:N" + last);
+                object[,] arraySp = sheet.GetRangeAsArray("C5:N" + last);
 
 
                 for (var j = 0; j < arraySp.GetLength(0); j++)

@@ -59,7 +59,7 @@ namespace JPK.Excel.Writers
                 // Columns C:N are read, so index 2 is column E and index 3 is column F. The
                 // duplicate key joins F and E with a localized separator, so a purchase counts as
                 // repeated only when both values match.
-                object[,] t = sheet.GetRange("C5:N" + lastRow);
+                object[,] t = sheet.GetRangeAsArray("C5:N" + lastRow);
                 for (int i = 0; i < t.GetLength(0); i++)
                 {
                     data.Add(t[i, 3]?.ToString() + LanguageHelper.getName("walidacja_vat_duplikat_zakup_2") + t[i, 2]?.ToString());

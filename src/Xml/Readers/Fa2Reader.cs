@@ -1,6 +1,5 @@
 using System;
 using JPK.Helpers;
-using JPK.Interfaces;
 using JPK.Models;
 using JPK.Models.FA;
 using System.Xml;

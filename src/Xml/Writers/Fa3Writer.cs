@@ -90,24 +90,24 @@ namespace JPK.Xml.Writers
                             writer.WriteEndElement();
 
                             //AdresPodmiotu
-                            if (!String.IsNullOrEmpty(model.Podmiot.ZagranicznyKodKraju) ||
-                                !String.IsNullOrEmpty(model.Podmiot.ZagranicznyKodPocztowy) ||
-                                !String.IsNullOrEmpty(model.Podmiot.ZagranicznyMiejscowosc) ||
-                                !String.IsNullOrEmpty(model.Podmiot.ZagranicznyUlica) ||
-                                !String.IsNullOrEmpty(model.Podmiot.ZagranicznyNrDomu) ||
-                                !String.IsNullOrEmpty(model.Podmiot.ZagranicznyNrLokalu))
+                            if (!String.IsNullOrEmpty(model.Podmiot.ZagranicznyKodKraju?.ToString()) ||
+                                !String.IsNullOrEmpty(model.Podmiot.ZagranicznyKodPocztowy?.ToString()) ||
+                                !String.IsNullOrEmpty(model.Podmiot.ZagranicznyMiejscowosc?.ToString()) ||
+                                !String.IsNullOrEmpty(model.Podmiot.ZagranicznyUlica?.ToString()) ||
+                                !String.IsNullOrEmpty(model.Podmiot.ZagranicznyNrDomu?.ToString()) ||
+                                !String.IsNullOrEmpty(model.Podmiot.ZagranicznyNrLokalu?.ToString()))
                             {
                                 writer.WriteStartElement("AdresPodmiotu2");
                                 {
-                                    writer.WriteElementString("KodKraju", "http://crd.gov.pl/xml/schematy/dziedzinowe/mf/2018/08/24/eD/DefinicjeTypy/", model.Podmiot.ZagranicznyKodKraju);
+                                    writer.WriteElementString("KodKraju", "http://crd.gov.pl/xml/schematy/dziedzinowe/mf/2018/08/24/eD/DefinicjeTypy/", model.Podmiot.ZagranicznyKodKraju?.ToString());
                                     // KodPocztowy, Ulica, NrDomu and NrLokalu go through
                                     // XmlForest, while KodKraju and Miejscowosc are always written
                                     // with WriteElementString.
-                                    XmlForest(writer, "KodPocztowy", model.Podmiot.ZagranicznyKodPocztowy, "http://crd.gov.pl/xml/schematy/dziedzinowe/mf/2018/08/24/eD/DefinicjeTypy/");
-                                    writer.WriteElementString("Miejscowosc", "http://crd.gov.pl/xml/schematy/dziedzinowe/mf/2018/08/24/eD/DefinicjeTypy/", model.Podmiot.ZagranicznyMiejscowosc);
-                                    XmlForest(writer, "Ulica", model.Podmiot.ZagranicznyUlica, "http://crd.gov.pl/xml/schematy/dziedzinowe/mf/2018/08/24/eD/DefinicjeTypy/");
-                                    XmlForest(writer, "NrDomu", model.Podmiot.ZagranicznyNrDomu, "http://crd.gov.pl/xml/schematy/dziedzinowe/mf/2018/08/24/eD/DefinicjeTypy/");
-                                    XmlForest(writer, "NrLokalu", model.Podmiot.ZagranicznyNrLokalu, "http://crd.gov.pl/xml/schematy/dziedzinowe/mf/2018/08/24/eD/DefinicjeTypy/");
+                                    XmlForest(writer, "KodPocztowy", model.Podmiot.ZagranicznyKodPocztowy?.ToString(), "http://crd.gov.pl/xml/schematy/dziedzinowe/mf/2018/08/24/eD/DefinicjeTypy/");
+                                    writer.WriteElementString("Miejscowosc", "http://crd.gov.pl/xml/schematy/dziedzinowe/mf/2018/08/24/eD/DefinicjeTypy/", model.Podmiot.ZagranicznyMiejscowosc?.ToString());
+                                    XmlForest(writer, "Ulica", model.Podmiot.ZagranicznyUlica?.ToString(), "http://crd.gov.pl/xml/schematy/dziedzinowe/mf/2018/08/24/eD/DefinicjeTypy/");
+                                    XmlForest(writer, "NrDomu", model.Podmiot.ZagranicznyNrDomu?.ToString(), "http://crd.gov.pl/xml/schematy/dziedzinowe/mf/2018/08/24/eD/DefinicjeTypy/");
+                                    XmlForest(writer, "NrLokalu", model.Podmiot.ZagranicznyNrLokalu?.ToString(), "http://crd.gov.pl/xml/schematy/dziedzinowe/mf/2018/08/24/eD/DefinicjeTypy/");
 
                                 }
                                 writer.WriteEndElement();

@@ -1,6 +1,5 @@
 using System.Xml;
 
-using JPK.Macros;
 using JPK.Models;
 using JPK.Models.KR;
 

@@ -1,7 +1,5 @@
-using JPK.Excel.Classes;
 using JPK.Excel.Writers;
 using JPK.Helpers;
-using JPK.Helpers.Debug;
 using JPK.Models;
 using JPK.Models.Debug.FA;
 using JPK.TypeConverter;
@@ -23,7 +21,7 @@ namespace JPK.Excel.Writers.Debug
         {
             this.xlsxPath = xlsxPath;
 
-            excelPackage = Helper.OpenTemplate(JpkProp.Values[JpkType.FADebug].ExcelTempPath);
+            excelPackage = Helper.OpenTemplate(JpkProp.ValuesDebug[JpkType.FADebug].ExcelTempPath);
             excelWorkBook = excelPackage.Workbook;
         }
 

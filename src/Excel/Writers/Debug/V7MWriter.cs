@@ -84,7 +84,7 @@ namespace JPK.Excel.Writers.Debug
             //  D,E,F
             if (lastRow > 4)
             {
-                object[,] arr = worksheet.GetRange("D6:F" + lastRow);
+                object[,] arr = worksheet.GetRangeAsArray("D6:F" + lastRow);
                 for (int i = 0; i < arr.GetLength(0); i++)
                 {
                     // Each key joins cell values with localized text between them, so the same key
@@ -459,62 +459,62 @@ namespace JPK.Excel.Writers.Debug
                 declarationRange[i, 6] = JPK.TypeConverter.JpkDate.ToString(model.Sprzedaz[i].DataWystawienia, "Data Wystawienia", true, ref toolTipError);
                 declarationRange[i, 7] = JPK.TypeConverter.JpkDate.ToString(model.Sprzedaz[i].DataSprzedazy, "Data Sprzedazy", false, ref toolTipError);
                 declarationRange[i, 8] = JPK.TypeConverter.JpkString.ToString(model.Sprzedaz[i].TypDokumentu, "Typ dokumentu", false, ref toolTipError);
-                declarationRange[i, 9] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].GTU_01, nameof(model.Sprzedaz[i].GTU_01), false, ref toolTipError);
-                declarationRange[i, 10] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].GTU_02, nameof(model.Sprzedaz[i].GTU_02), false, ref toolTipError);
-                declarationRange[i, 11] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].GTU_03, nameof(model.Sprzedaz[i].GTU_03), false, ref toolTipError);
-                declarationRange[i, 12] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].GTU_04, nameof(model.Sprzedaz[i].GTU_04), false, ref toolTipError);
-                declarationRange[i, 13] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].GTU_05, nameof(model.Sprzedaz[i].GTU_05), false, ref toolTipError);
-                declarationRange[i, 14] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].GTU_06, nameof(model.Sprzedaz[i].GTU_06), false, ref toolTipError);
-                declarationRange[i, 15] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].GTU_07, nameof(model.Sprzedaz[i].GTU_07), false, ref toolTipError);
-                declarationRange[i, 16] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].GTU_08, nameof(model.Sprzedaz[i].GTU_08), false, ref toolTipError);
-                declarationRange[i, 17] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].GTU_09, nameof(model.Sprzedaz[i].GTU_09), false, ref toolTipError);
-                declarationRange[i, 18] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].GTU_10, nameof(model.Sprzedaz[i].GTU_10), false, ref toolTipError);
-                declarationRange[i, 19] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].GTU_11, nameof(model.Sprzedaz[i].GTU_11), false, ref toolTipError);
-                declarationRange[i, 20] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].GTU_12, nameof(model.Sprzedaz[i].GTU_12), false, ref toolTipError);
-                declarationRange[i, 21] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].GTU_13, nameof(model.Sprzedaz[i].GTU_13), false, ref toolTipError);
-                declarationRange[i, 22] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].SW, nameof(model.Sprzedaz[i].SW), false, ref toolTipError);
-                declarationRange[i, 23] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].EE, nameof(model.Sprzedaz[i].EE), false, ref toolTipError);
-                declarationRange[i, 24] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].TP, nameof(model.Sprzedaz[i].TP), false, ref toolTipError);
-                declarationRange[i, 25] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].TT_WNT, nameof(model.Sprzedaz[i].TT_WNT), false, ref toolTipError);
-                declarationRange[i, 26] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].TT_D, nameof(model.Sprzedaz[i].TT_D), false, ref toolTipError);
-                declarationRange[i, 27] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].MR_T, nameof(model.Sprzedaz[i].MR_T), false, ref toolTipError);
-                declarationRange[i, 28] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].MR_UZ, nameof(model.Sprzedaz[i].MR_UZ), false, ref toolTipError);
-                declarationRange[i, 29] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].I_42, nameof(model.Sprzedaz[i].I_42), false, ref toolTipError);
-                declarationRange[i, 30] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].I_63, nameof(model.Sprzedaz[i].I_63), false, ref toolTipError);
-                declarationRange[i, 31] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].B_SPV, nameof(model.Sprzedaz[i].B_SPV), false, ref toolTipError);
+                declarationRange[i, 9] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].GTU_01, "GTU_01", false, ref toolTipError);
+                declarationRange[i, 10] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].GTU_02, "GTU_02", false, ref toolTipError);
+                declarationRange[i, 11] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].GTU_03, "GTU_03", false, ref toolTipError);
+                declarationRange[i, 12] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].GTU_04, "GTU_04", false, ref toolTipError);
+                declarationRange[i, 13] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].GTU_05, "GTU_05", false, ref toolTipError);
+                declarationRange[i, 14] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].GTU_06, "GTU_06", false, ref toolTipError);
+                declarationRange[i, 15] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].GTU_07, "GTU_07", false, ref toolTipError);
+                declarationRange[i, 16] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].GTU_08, "GTU_08", false, ref toolTipError);
+                declarationRange[i, 17] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].GTU_09, "GTU_09", false, ref toolTipError);
+                declarationRange[i, 18] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].GTU_10, "GTU_10", false, ref toolTipError);
+                declarationRange[i, 19] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].GTU_11, "GTU_11", false, ref toolTipError);
+                declarationRange[i, 20] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].GTU_12, "GTU_12", false, ref toolTipError);
+                declarationRange[i, 21] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].GTU_13, "GTU_13", false, ref toolTipError);
+                declarationRange[i, 22] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].SW, "SW", false, ref toolTipError);
+                declarationRange[i, 23] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].EE, "EE", false, ref toolTipError);
+                declarationRange[i, 24] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].TP, "TP", false, ref toolTipError);
+                declarationRange[i, 25] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].TT_WNT, "TT_WNT", false, ref toolTipError);
+                declarationRange[i, 26] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].TT_D, "TT_D", false, ref toolTipError);
+                declarationRange[i, 27] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].MR_T, "MR_T", false, ref toolTipError);
+                declarationRange[i, 28] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].MR_UZ, "MR_UZ", false, ref toolTipError);
+                declarationRange[i, 29] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].I_42, "I_42", false, ref toolTipError);
+                declarationRange[i, 30] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].I_63, "I_63", false, ref toolTipError);
+                declarationRange[i, 31] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].B_SPV, "B_SPV", false, ref toolTipError);
                 declarationRange[i, 32] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].B_SPV_Dostawa, "B_SPV Dostawa", false, ref toolTipError);
                 declarationRange[i, 33] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].B_MPV_Prowizja, "B_MPV Prowizja", false, ref toolTipError);
-                declarationRange[i, 34] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].MPP, nameof(model.Sprzedaz[i].MPP), false, ref toolTipError);
-                declarationRange[i, 35] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].KorektaPodstawyOpodatkowania, nameof(model.Sprzedaz[i].KorektaPodstawyOpodatkowania), false, ref toolTipError);
-                declarationRange[i, 36] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_10, nameof(model.Sprzedaz[i].K_10), false, ref toolTipError);
-                declarationRange[i, 37] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_11, nameof(model.Sprzedaz[i].K_11), false, ref toolTipError);
-                declarationRange[i, 38] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_12, nameof(model.Sprzedaz[i].K_12), false, ref toolTipError);
-                declarationRange[i, 39] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_13, nameof(model.Sprzedaz[i].K_13), false, ref toolTipError);
-                declarationRange[i, 40] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_14, nameof(model.Sprzedaz[i].K_14), false, ref toolTipError);
+                declarationRange[i, 34] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].MPP, "MPP", false, ref toolTipError);
+                declarationRange[i, 35] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].KorektaPodstawyOpodatkowania, "KorektaPodstawyOpodatkowania", false, ref toolTipError);
+                declarationRange[i, 36] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_10, "K_10", false, ref toolTipError);
+                declarationRange[i, 37] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_11, "K_11", false, ref toolTipError);
+                declarationRange[i, 38] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_12, "K_12", false, ref toolTipError);
+                declarationRange[i, 39] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_13, "K_13", false, ref toolTipError);
+                declarationRange[i, 40] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_14, "K_14", false, ref toolTipError);
                 // K_15 to K_32 are checked in pairs and both members get the same required
                 // condition.
-                declarationRange[i, 41] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_15, nameof(model.Sprzedaz[i].K_15), isRequired(model.Sprzedaz[i].K_15, model.Sprzedaz[i].K_16), ref toolTipError);
-                declarationRange[i, 42] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_16, nameof(model.Sprzedaz[i].K_16), isRequired(model.Sprzedaz[i].K_15, model.Sprzedaz[i].K_16), ref toolTipError);
-                declarationRange[i, 43] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_17, nameof(model.Sprzedaz[i].K_17), isRequired(model.Sprzedaz[i].K_17, model.Sprzedaz[i].K_18), ref toolTipError);
-                declarationRange[i, 44] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_18, nameof(model.Sprzedaz[i].K_18), isRequired(model.Sprzedaz[i].K_17, model.Sprzedaz[i].K_18), ref toolTipError);
-                declarationRange[i, 45] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_19, nameof(model.Sprzedaz[i].K_19), isRequired(model.Sprzedaz[i].K_19, model.Sprzedaz[i].K_20), ref toolTipError);
-                declarationRange[i, 46] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_20, nameof(model.Sprzedaz[i].K_20), isRequired(model.Sprzedaz[i].K_19, model.Sprzedaz[i].K_20), ref toolTipError);
-                declarationRange[i, 47] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_21, nameof(model.Sprzedaz[i].K_21), false, ref toolTipError);
-                declarationRange[i, 48] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_22, nameof(model.Sprzedaz[i].K_22), false, ref toolTipError);
-                declarationRange[i, 49] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_23, nameof(model.Sprzedaz[i].K_23), isRequired(model.Sprzedaz[i].K_23, model.Sprzedaz[i].K_24), ref toolTipError);
-                declarationRange[i, 50] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_24, nameof(model.Sprzedaz[i].K_24), isRequired(model.Sprzedaz[i].K_23, model.Sprzedaz[i].K_24), ref toolTipError);
-                declarationRange[i, 51] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_25, nameof(model.Sprzedaz[i].K_25), isRequired(model.Sprzedaz[i].K_25, model.Sprzedaz[i].K_26), ref toolTipError);
-                declarationRange[i, 52] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_26, nameof(model.Sprzedaz[i].K_26), isRequired(model.Sprzedaz[i].K_25, model.Sprzedaz[i].K_26), ref toolTipError);
-                declarationRange[i, 53] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_27, nameof(model.Sprzedaz[i].K_27), isRequired(model.Sprzedaz[i].K_27, model.Sprzedaz[i].K_28), ref toolTipError);
-                declarationRange[i, 54] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_28, nameof(model.Sprzedaz[i].K_28), isRequired(model.Sprzedaz[i].K_27, model.Sprzedaz[i].K_28), ref toolTipError);
-                declarationRange[i, 55] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_29, nameof(model.Sprzedaz[i].K_29), isRequired(model.Sprzedaz[i].K_29, model.Sprzedaz[i].K_30), ref toolTipError);
-                declarationRange[i, 56] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_30, nameof(model.Sprzedaz[i].K_30), isRequired(model.Sprzedaz[i].K_29, model.Sprzedaz[i].K_30), ref toolTipError);
-                declarationRange[i, 57] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_31, nameof(model.Sprzedaz[i].K_31), isRequired(model.Sprzedaz[i].K_31, model.Sprzedaz[i].K_32), ref toolTipError);
-                declarationRange[i, 58] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_32, nameof(model.Sprzedaz[i].K_32), isRequired(model.Sprzedaz[i].K_31, model.Sprzedaz[i].K_32), ref toolTipError);
-                declarationRange[i, 59] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_33, nameof(model.Sprzedaz[i].K_33), false, ref toolTipError);
-                declarationRange[i, 60] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_34, nameof(model.Sprzedaz[i].K_34), false, ref toolTipError);
-                declarationRange[i, 61] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_35, nameof(model.Sprzedaz[i].K_35), false, ref toolTipError);
-                declarationRange[i, 62] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_36, nameof(model.Sprzedaz[i].K_36), false, ref toolTipError);
+                declarationRange[i, 41] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_15, "K_15", isRequired(model.Sprzedaz[i].K_15, model.Sprzedaz[i].K_16), ref toolTipError);
+                declarationRange[i, 42] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_16, "K_16", isRequired(model.Sprzedaz[i].K_15, model.Sprzedaz[i].K_16), ref toolTipError);
+                declarationRange[i, 43] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_17, "K_17", isRequired(model.Sprzedaz[i].K_17, model.Sprzedaz[i].K_18), ref toolTipError);
+                declarationRange[i, 44] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_18, "K_18", isRequired(model.Sprzedaz[i].K_17, model.Sprzedaz[i].K_18), ref toolTipError);
+                declarationRange[i, 45] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_19, "K_19", isRequired(model.Sprzedaz[i].K_19, model.Sprzedaz[i].K_20), ref toolTipError);
+                declarationRange[i, 46] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_20, "K_20", isRequired(model.Sprzedaz[i].K_19, model.Sprzedaz[i].K_20), ref toolTipError);
+                declarationRange[i, 47] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_21, "K_21", false, ref toolTipError);
+                declarationRange[i, 48] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_22, "K_22", false, ref toolTipError);
+                declarationRange[i, 49] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_23, "K_23", isRequired(model.Sprzedaz[i].K_23, model.Sprzedaz[i].K_24), ref toolTipError);
+                declarationRange[i, 50] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_24, "K_24", isRequired(model.Sprzedaz[i].K_23, model.Sprzedaz[i].K_24), ref toolTipError);
+                declarationRange[i, 51] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_25, "K_25", isRequired(model.Sprzedaz[i].K_25, model.Sprzedaz[i].K_26), ref toolTipError);
+                declarationRange[i, 52] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_26, "K_26", isRequired(model.Sprzedaz[i].K_25, model.Sprzedaz[i].K_26), ref toolTipError);
+                declarationRange[i, 53] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_27, "K_27", isRequired(model.Sprzedaz[i].K_27, model.Sprzedaz[i].K_28), ref toolTipError);
+                declarationRange[i, 54] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_28, "K_28", isRequired(model.Sprzedaz[i].K_27, model.Sprzedaz[i].K_28), ref toolTipError);
+                declarationRange[i, 55] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_29, "K_29", isRequired(model.Sprzedaz[i].K_29, model.Sprzedaz[i].K_30), ref toolTipError);
+                declarationRange[i, 56] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_30, "K_30", isRequired(model.Sprzedaz[i].K_29, model.Sprzedaz[i].K_30), ref toolTipError);
+                declarationRange[i, 57] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_31, "K_31", isRequired(model.Sprzedaz[i].K_31, model.Sprzedaz[i].K_32), ref toolTipError);
+                declarationRange[i, 58] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_32, "K_32", isRequired(model.Sprzedaz[i].K_31, model.Sprzedaz[i].K_32), ref toolTipError);
+                declarationRange[i, 59] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_33, "K_33", false, ref toolTipError);
+                declarationRange[i, 60] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_34, "K_34", false, ref toolTipError);
+                declarationRange[i, 61] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_35, "K_35", false, ref toolTipError);
+                declarationRange[i, 62] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].K_36, "K_36", false, ref toolTipError);
                 declarationRange[i, 63] = JPK.TypeConverter.JpkKwota.ToDouble(model.Sprzedaz[i].SprzedazVAT_Marza, "SprzedazVAT Marza", false, ref toolTipError);
 
 
@@ -554,18 +554,18 @@ namespace JPK.Excel.Writers.Debug
                 declarationRange[i, 7] = JPK.TypeConverter.JpkDate.ToString(model.Zakup[i].DataWplywu, "Data Wplywu", false, ref toolTipError);
                 declarationRange[i, 8] = JPK.TypeConverter.JpkString.ToString(model.Zakup[i].DokumentZakupu, "Dokument Zakupu", false, ref toolTipError);
                 // MPP and IMP are choice flags converted with TWybor1, not amounts.
-                declarationRange[i, 9] = JPK.TypeConverter.TWybor1.ToString(model.Zakup[i].MPP, nameof(model.Zakup[i].MPP), false, ref toolTipError);
-                declarationRange[i, 10] = JPK.TypeConverter.TWybor1.ToString(model.Zakup[i].IMP, nameof(model.Zakup[i].IMP), false, ref toolTipError);
+                declarationRange[i, 9] = JPK.TypeConverter.TWybor1.ToString(model.Zakup[i].MPP, "MPP", false, ref toolTipError);
+                declarationRange[i, 10] = JPK.TypeConverter.TWybor1.ToString(model.Zakup[i].IMP, "IMP", false, ref toolTipError);
                 // K_40/K_41 and K_42/K_43 are checked as pairs with a shared required condition.
-                declarationRange[i, 11] = JPK.TypeConverter.JpkKwota.ToDouble(model.Zakup[i].K_40, nameof(model.Zakup[i].K_40), isRequired(model.Zakup[i].K_40, model.Zakup[i].K_41), ref toolTipError);
-                declarationRange[i, 12] = JPK.TypeConverter.JpkKwota.ToDouble(model.Zakup[i].K_41, nameof(model.Zakup[i].K_41), isRequired(model.Zakup[i].K_40, model.Zakup[i].K_41), ref toolTipError);
-                declarationRange[i, 13] = JPK.TypeConverter.JpkKwota.ToDouble(model.Zakup[i].K_42, nameof(model.Zakup[i].K_42), isRequired(model.Zakup[i].K_42, model.Zakup[i].K_43), ref toolTipError);
-                declarationRange[i, 14] = JPK.TypeConverter.JpkKwota.ToDouble(model.Zakup[i].K_43, nameof(model.Zakup[i].K_43), isRequired(model.Zakup[i].K_42, model.Zakup[i].K_43), ref toolTipError);
-                declarationRange[i, 15] = JPK.TypeConverter.JpkKwota.ToDouble(model.Zakup[i].K_44, nameof(model.Zakup[i].K_44), false, ref toolTipError);
-                declarationRange[i, 16] = JPK.TypeConverter.JpkKwota.ToDouble(model.Zakup[i].K_45, nameof(model.Zakup[i].K_45), false, ref toolTipError);
-                declarationRange[i, 17] = JPK.TypeConverter.JpkKwota.ToDouble(model.Zakup[i].K_46, nameof(model.Zakup[i].K_46), false, ref toolTipError);
+                declarationRange[i, 11] = JPK.TypeConverter.JpkKwota.ToDouble(model.Zakup[i].K_40, "K_40", isRequired(model.Zakup[i].K_40, model.Zakup[i].K_41), ref toolTipError);
+                declarationRange[i, 12] = JPK.TypeConverter.JpkKwota.ToDouble(model.Zakup[i].K_41, "K_41", isRequired(model.Zakup[i].K_40, model.Zakup[i].K_41), ref toolTipError);
+                declarationRange[i, 13] = JPK.TypeConverter.JpkKwota.ToDouble(model.Zakup[i].K_42, "K_42", isRequired(model.Zakup[i].K_42, model.Zakup[i].K_43), ref toolTipError);
+                declarationRange[i, 14] = JPK.TypeConverter.JpkKwota.ToDouble(model.Zakup[i].K_43, "K_43", isRequired(model.Zakup[i].K_42, model.Zakup[i].K_43), ref toolTipError);
+                declarationRange[i, 15] = JPK.TypeConverter.JpkKwota.ToDouble(model.Zakup[i].K_44, "K_44", false, ref toolTipError);
+                declarationRange[i, 16] = JPK.TypeConverter.JpkKwota.ToDouble(model.Zakup[i].K_45, "K_45", false, ref toolTipError);
+                declarationRange[i, 17] = JPK.TypeConverter.JpkKwota.ToDouble(model.Zakup[i].K_46, "K_46", false, ref toolTipError);
                 declarationRange[i, 18] = JPK.TypeConverter.JpkKwota.ToDouble(model.Zakup[i].K_46_Netto, "K_46_NETTO", false, ref toolTipError);
-                declarationRange[i, 19] = JPK.TypeConverter.JpkKwota.ToDouble(model.Zakup[i].K_47, nameof(model.Zakup[i].K_47), false, ref toolTipError);
+                declarationRange[i, 19] = JPK.TypeConverter.JpkKwota.ToDouble(model.Zakup[i].K_47, "K_47", false, ref toolTipError);
                 declarationRange[i, 20] = JPK.TypeConverter.JpkKwota.ToDouble(model.Zakup[i].K_47_Netto, "K_47_NETTO", false, ref toolTipError);
                 declarationRange[i, 21] = JPK.TypeConverter.JpkKwota.ToDouble(model.Zakup[i].ZakupVATMarza, "Zakup VAT Marza", false, ref toolTipError);
 

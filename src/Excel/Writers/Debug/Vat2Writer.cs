@@ -19,7 +19,7 @@ namespace JPK.Excel.Writers.Debug
             this.xlsxPath = xlsxPath;
             // Here the template comes from the regular property table, using the VAT2Debug key.
             // The cell layout below depends on that file.
-            this.excelPackage = Helpers.Helper.OpenTemplate(JPK.Helpers.JpkProp.Values[JPK.Helpers.JpkType.VAT2Debug].ExcelTempPath);
+            this.excelPackage = Helper.OpenTemplate(JPK.Helpers.JpkProp.ValuesDebug[JPK.Helpers.JpkType.VAT2Debug].ExcelTempPath);
             this.excelWorkBook = excelPackage.Workbook;
         }
 

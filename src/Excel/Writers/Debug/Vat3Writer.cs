@@ -19,7 +19,7 @@ namespace JPK.Excel.Writers.Debug
             this.xlsxPath = xlsxPath;
             // The template is chosen from the debug property table by the VAT3Debug key, so the
             // sheet indexes and cell positions below must match that template's layout.
-            this.excelPackage = Helpers.Helper.OpenTemplate(JPK.Helpers.JpkProp.ValuesDebug[JPK.Helpers.JpkType.VAT3Debug].ExcelTempPath);
+            this.excelPackage = Helper.OpenTemplate(JPK.Helpers.JpkProp.ValuesDebug[JPK.Helpers.JpkType.VAT3Debug].ExcelTempPath);
             this.excelWorkBook = excelPackage.Workbook;
         }
 

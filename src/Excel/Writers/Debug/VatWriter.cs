@@ -20,7 +20,7 @@ namespace JPK.Excel.Writers.Debug
         public VatWriter(string xlsxPath)
         {
             this.xlsxPath = xlsxPath;
-            excelPackage = Helper.OpenTemplate(JpkProp.Values[JpkType.VATDebug].ExcelTempPath);
+            excelPackage = Helper.OpenTemplate(JpkProp.ValuesDebug[JpkType.VATDebug].ExcelTempPath);
             excelWorkBook = excelPackage.Workbook;
         }
 

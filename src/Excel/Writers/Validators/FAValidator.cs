@@ -1,9 +1,7 @@
-using JPK.Excel.Helpers;
 using JPK.Helpers;
 using JPK.Models.FA;
 using OfficeOpenXml;
 using OfficeOpenXml.ConditionalFormatting;
-using OfficeOpenXml.Core;
 using System;
 using System.Linq;
 using System.Xml;

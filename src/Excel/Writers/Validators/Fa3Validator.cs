@@ -1,5 +1,4 @@
 using OfficeOpenXml;
-using JPK.Excel.Converters.Validators;
 using JPK.Helpers;
 using JPK.Models.FA3;
 using System;

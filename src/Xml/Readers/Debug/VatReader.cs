@@ -133,7 +133,7 @@ namespace JPK.Xml.Readers.Debug
                                             // client's list or the client is a demo.
                                             ret.Podmiot.NIP = reader.ReadString();
 
-                                            if (this.AppConfig.Client.NipList.Contains(ret.Podmiot.NIP) || this.AppConfig.Client.IsDemo == true)
+                                            if (AppConfig.Client.NipList.Contains(ret.Podmiot.NIP) || AppConfig.Client.IsDemo == true)
                                             {
                                             }
                                             else
@@ -206,9 +206,9 @@ namespace JPK.Xml.Readers.Debug
                     // In demo mode only the first DemoLinesNo sales rows are kept. For example,
                     // with DemoLinesNo = 10, the 11th and later rows are not added.
                     bool readLines = false;
-                    if (this.AppConfig.Client.IsDemo == true)
+                    if (AppConfig.Client.IsDemo == true)
                     {
-                        if (ret.Sprzedaz.Count < this.AppConfig.DemoLinesNo)
+                        if (ret.Sprzedaz.Count < AppConfig.DemoLinesNo)
                         {
                             readLines = true;
                         }
@@ -394,9 +394,9 @@ namespace JPK.Xml.Readers.Debug
                 {
                     // Same demo cap as for sales, counted separately on Zakup.
                     bool readLines = false;
-                    if (this.AppConfig.Client.IsDemo == true)
+                    if (AppConfig.Client.IsDemo == true)
                     {
-                        if (ret.Zakup.Count < this.AppConfig.DemoLinesNo)
+                        if (ret.Zakup.Count < AppConfig.DemoLinesNo)
                         {
                             readLines = true;
                         }
@@ -507,7 +507,7 @@ namespace JPK.Xml.Readers.Debug
                 // The check runs after each outer step. With buffer = 500, reading stops at step
                 // 500 and LoadFinished = false tells the caller the model is partial. Demo clients
                 // never stop here.
-                if (i >= buffer && buffer != 0 && this.AppConfig.Client.IsDemo == false)
+                if (i >= buffer && buffer != 0 && AppConfig.Client.IsDemo == false)
                 {
                     ret.LoadFinished = false;
                     break;
