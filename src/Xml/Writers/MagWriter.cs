@@ -1,0 +1,217 @@
+using JPK.Models;
+using JPK.Models.MAG;
+using System.Xml;
+
+namespace JPK.Xml.Writers
+{
+    /// <summary>
+    /// MAG
+    /// </summary>
+    public class MagWriter : Writer
+    {
+        private MagModel model;
+        public MagWriter(string xlsxPath)
+        { this.xlsxPath = xlsxPath; }
+
+        internal override void setModel(Model model)
+        { this.model = (MagModel)model; }
+
+        protected override void Write()
+        {
+            const string etd = "http://crd.gov.pl/xml/schematy/dziedzinowe/mf/2016/01/25/eD/DefinicjeTypy/";
+            XmlWriterSettings settings = new XmlWriterSettings();
+            settings.Indent = true;
+
+            using (XmlWriter writer = XmlWriter.Create(xmlTempPath, settings))
+            {
+                writer.WriteStartDocument();
+                writer.WriteStartElement("JPK", "http://jpk.mf.gov.pl/wzor/2016/03/09/03093/");
+
+                #region Naglowek
+                writer.WriteStartElement("Naglowek");
+                writer.WriteStartElement("KodFormularza");
+                writer.WriteAttributeString("kodSystemowy", model.Naglowek.KodFormularza.KodSystemowy);
+                writer.WriteAttributeString("wersjaSchemy", model.Naglowek.KodFormularza.WersjaSchemy);
+                writer.WriteValue(model.Naglowek.KodFormularza.Value);
+                writer.WriteEndElement();
+                writer.WriteElementString("WariantFormularza", model.Naglowek.WariantFormularza);
+                writer.WriteElementString("CelZlozenia", model.Naglowek.CelZlozenia);
+                writer.WriteElementString("DataWytworzeniaJPK", model.Naglowek.DataWytworzeniaJPK);
+                writer.WriteElementString("DataOd", model.Naglowek.DataOd);
+                writer.WriteElementString("DataDo", model.Naglowek.DataDo);
+                writer.WriteElementString("DomyslnyKodWaluty", model.Naglowek.DomyslnyKodWaluty);
+                writer.WriteElementString("KodUrzedu", model.Naglowek.KodUrzedu);
+                writer.WriteEndElement();
+                #endregion
+                #region Podmiot1
+                writer.WriteStartElement("Podmiot1");
+                writer.WriteStartElement("IdentyfikatorPodmiotu");
+                writer.WriteElementString("NIP", etd, model.Podmiot.NIP);
+                writer.WriteElementString("PelnaNazwa", etd, model.Podmiot.PelnaNazwa);
+                // REGON, Ulica and NrLokalu are optional in the workbook (null when empty), so
+                // they are left out rather than written empty.
+                XmlForest(writer, "REGON", model.Podmiot.REGON, etd);
+                writer.WriteEndElement();
+                writer.WriteStartElement("AdresPodmiotu");
+                writer.WriteElementString("KodKraju", etd, model.Podmiot.KodKraju);
+                writer.WriteElementString("Wojewodztwo", etd, model.Podmiot.Wojewodztwo);
+                writer.WriteElementString("Powiat", etd, model.Podmiot.Powiat);
+                writer.WriteElementString("Gmina", etd, model.Podmiot.Gmina);
+                XmlForest(writer, "Ulica", model.Podmiot.Ulica, etd);
+                writer.WriteElementString("NrDomu", etd, model.Podmiot.NrDomu);
+                XmlForest(writer, "NrLokalu", model.Podmiot.NrLokalu, etd);
+                writer.WriteElementString("Miejscowosc", etd, model.Podmiot.Miejscowosc);
+                writer.WriteElementString("KodPocztowy", etd, model.Podmiot.KodPocztowy);
+                writer.WriteElementString("Poczta", etd, model.Podmiot.Poczta);
+                writer.WriteEndElement();
+                writer.WriteEndElement();
+                #endregion
+
+                writer.WriteElementString("Magazyn", model.Magazyn);
+
+                // A document kind is written only when its sheets hold rows. Optional values
+                // (invoice number and date, from/to) are skipped when empty.
+                #region PZ
+                if (model.PzWartosc.Count > 0 || model.PzWiersz.Count > 0)
+                {
+                    writer.WriteStartElement("PZ");
+                    foreach (PzWartoscItem item in model.PzWartosc)
+                    {
+                        writer.WriteStartElement("PZWartosc");
+                        writer.WriteElementString("NumerPZ", item.NumerPZ);
+                        writer.WriteElementString("DataPZ", item.DataPZ);
+                        writer.WriteElementString("WartoscPZ", item.WartoscPZ);
+                        writer.WriteElementString("DataOtrzymaniaPZ", item.DataOtrzymaniaPZ);
+                        writer.WriteElementString("Dostawca", item.Dostawca);
+                        writer.WriteElementString("NumerFaPZ", item.NumerFaPZ, true);
+                        writer.WriteElementString("DataFaPZ", item.DataFaPZ, true);
+                        writer.WriteEndElement();
+                    }
+                    foreach (PzWierszItem item in model.PzWiersz)
+                    {
+                        writer.WriteStartElement("PZWiersz");
+                        writer.WriteElementString("Numer2PZ", item.Numer2PZ);
+                        writer.WriteElementString("KodTowaruPZ", item.KodTowaruPZ, true);
+                        writer.WriteElementString("NazwaTowaruPZ", item.NazwaTowaruPZ);
+                        writer.WriteElementString("IloscPrzyjetaPZ", item.IloscPrzyjetaPZ);
+                        writer.WriteElementString("JednostkaMiaryPZ", item.JednostkaMiaryPZ);
+                        writer.WriteElementString("CenaJednPZ", item.CenaJednPZ);
+                        writer.WriteElementString("WartoscPozycjiPZ", item.WartoscPozycjiPZ);
+                        writer.WriteEndElement();
+                    }
+                    writer.WriteStartElement("PZCtrl");
+                    writer.WriteElementString("LiczbaPZ", model.PzWartoscCtrl.LiczbaPZ);
+                    writer.WriteElementString("SumaPZ", model.PzWartoscCtrl.SumaPZ);
+                    writer.WriteEndElement();
+                    writer.WriteEndElement();
+                }
+                #endregion
+                #region WZ
+                if (model.WzWartosc.Count > 0 || model.WzWiersz.Count > 0)
+                {
+                    writer.WriteStartElement("WZ");
+                    foreach (WzWartoscItem item in model.WzWartosc)
+                    {
+                        writer.WriteStartElement("WZWartosc");
+                        writer.WriteElementString("NumerWZ", item.NumerWZ);
+                        writer.WriteElementString("DataWZ", item.DataWZ);
+                        writer.WriteElementString("WartoscWZ", item.WartoscWZ);
+                        writer.WriteElementString("DataWydaniaWZ", item.DataWydaniaWZ);
+                        writer.WriteElementString("OdbiorcaWZ", item.OdbiorcaWZ);
+                        writer.WriteElementString("NumerFaWZ", item.NumerFaWZ, true);
+                        writer.WriteElementString("DataFaWZ", item.DataFaWZ, true);
+                        writer.WriteEndElement();
+                    }
+                    foreach (WzWierszItem item in model.WzWiersz)
+                    {
+                        writer.WriteStartElement("WZWiersz");
+                        writer.WriteElementString("Numer2WZ", item.Numer2WZ);
+                        writer.WriteElementString("KodTowaruWZ", item.KodTowaruWZ, true);
+                        writer.WriteElementString("NazwaTowaruWZ", item.NazwaTowaruWZ);
+                        writer.WriteElementString("IloscWydanaWZ", item.IloscWydanaWZ);
+                        writer.WriteElementString("JednostkaMiaryWZ", item.JednostkaMiaryWZ);
+                        writer.WriteElementString("CenaJednWZ", item.CenaJednWZ);
+                        writer.WriteElementString("WartoscPozycjiWZ", item.WartoscPozycjiWZ);
+                        writer.WriteEndElement();
+                    }
+                    writer.WriteStartElement("WZCtrl");
+                    writer.WriteElementString("LiczbaWZ", model.WzWartoscCtrl.LiczbaWZ);
+                    writer.WriteElementString("SumaWZ", model.WzWartoscCtrl.SumaWZ);
+                    writer.WriteEndElement();
+                    writer.WriteEndElement();
+                }
+                #endregion
+                #region RW
+                if (model.RwWartosc.Count > 0 || model.RwWiersz.Count > 0)
+                {
+                    writer.WriteStartElement("RW");
+                    foreach (RwWartoscItem item in model.RwWartosc)
+                    {
+                        writer.WriteStartElement("RWWartosc");
+                        writer.WriteElementString("NumerRW", item.NumerRW);
+                        writer.WriteElementString("DataRW", item.DataRW);
+                        writer.WriteElementString("WartoscRW", item.WartoscRW);
+                        writer.WriteElementString("DataWydaniaRW", item.DataWydaniaRW);
+                        writer.WriteElementString("SkadRW", item.SkadRW, true);
+                        writer.WriteElementString("DokadRW", item.DokadRW, true);
+                        writer.WriteEndElement();
+                    }
+                    foreach (RwWierszItem item in model.RwWiersz)
+                    {
+                        writer.WriteStartElement("RWWiersz");
+                        writer.WriteElementString("Numer2RW", item.Numer2RW);
+                        writer.WriteElementString("KodTowaruRW", item.KodTowaruRW, true);
+                        writer.WriteElementString("NazwaTowaruRW", item.NazwaTowaruRW);
+                        writer.WriteElementString("IloscWydanaRW", item.IloscWydanaRW);
+                        writer.WriteElementString("JednostkaMiaryRW", item.JednostkaMiaryRW);
+                        writer.WriteElementString("CenaJednRW", item.CenaJednRW);
+                        writer.WriteElementString("WartoscPozycjiRW", item.WartoscPozycjiRW);
+                        writer.WriteEndElement();
+                    }
+                    writer.WriteStartElement("RWCtrl");
+                    writer.WriteElementString("LiczbaRW", model.RwWartoscCtrl.LiczbaRW);
+                    writer.WriteElementString("SumaRW", model.RwWartoscCtrl.SumaRW);
+                    writer.WriteEndElement();
+                    writer.WriteEndElement();
+                }
+                #endregion
+                #region MM
+                if (model.MmWartosc.Count > 0 || model.MmWiersz.Count > 0)
+                {
+                    writer.WriteStartElement("MM");
+                    foreach (MmWartoscItem item in model.MmWartosc)
+                    {
+                        writer.WriteStartElement("MMWartosc");
+                        writer.WriteElementString("NumerMM", item.NumerMM);
+                        writer.WriteElementString("DataMM", item.DataMM);
+                        writer.WriteElementString("WartoscMM", item.WartoscMM);
+                        writer.WriteElementString("DataWydaniaMM", item.DataWydaniaMM);
+                        writer.WriteElementString("SkadMM", item.SkadMM, true);
+                        writer.WriteElementString("DokadMM", item.DokadMM, true);
+                        writer.WriteEndElement();
+                    }
+                    foreach (MmWierszItem item in model.MmWiersz)
+                    {
+                        writer.WriteStartElement("MMWiersz");
+                        writer.WriteElementString("Numer2MM", item.Numer2MM);
+                        writer.WriteElementString("KodTowaruMM", item.KodTowaruMM, true);
+                        writer.WriteElementString("NazwaTowaruMM", item.NazwaTowaruMM);
+                        writer.WriteElementString("IloscWydanaMM", item.IloscWydanaMM);
+                        writer.WriteElementString("JednostkaMiaryMM", item.JednostkaMiaryMM);
+                        writer.WriteElementString("CenaJednMM", item.CenaJednMM);
+                        writer.WriteElementString("WartoscPozycjiMM", item.WartoscPozycjiMM);
+                        writer.WriteEndElement();
+                    }
+                    writer.WriteStartElement("MMCtrl");
+                    writer.WriteElementString("LiczbaMM", model.MmWartoscCtrl.LiczbaMM);
+                    writer.WriteElementString("SumaMM", model.MmWartoscCtrl.SumaMM);
+                    writer.WriteEndElement();
+                    writer.WriteEndElement();
+                }
+                #endregion
+                writer.WriteEndElement();
+                writer.WriteEndDocument();
+            }
+        }
+    }
+}
