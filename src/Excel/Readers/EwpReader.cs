@@ -178,7 +178,7 @@ namespace JPK.Excel.Readers
                 // K_10 is computed.
                 var rows = ws.GetRangeAsArray("C5:M" + lastId);
                 var rowId = new object[rows.GetLength(0), 2];
-                var K11 = new object[rows.GetLength(0)];
+                var K11 = new object[rows.GetLength(0), 1];
                 for (int i = 0; i < rows.GetLength(0); i++)
                 {
                     string errorW = "";
@@ -204,7 +204,7 @@ namespace JPK.Excel.Readers
                     SetErrorAndNoColumn(ws, model.Naglowek, rowId, i, errorW);
                     // The array is named K11, but it holds the computed K_10 sums, which are
                     // written back to column K.
-                    K11[i] = JpkKwota.ToDouble(row.K_10);
+                    K11[i, 0] = JpkKwota.ToDouble(row.K_10);
                     suma += row.K_10.ToDouble();
                     model.EwpWiersz.Add(row);
 
