@@ -321,9 +321,9 @@ namespace JPK.Excel.Readers
 					lineNo = 4 + AppConfig.DemoCreatorLinesNo;
 				}
 
-				// The debit and credit totals are kept separately and written to E2 and F2; the
-				// count goes to A2. For example, rows with debit 100 and 50 and credit 150 give E2
-				// = 150 and F2 = 150.
+				// The debit and credit totals are kept separately and written to E2 and J2, above
+				// their amount columns; the count goes to A2. For example, rows with debit 100 and
+				// 50 and credit 150 give E2 = 150 and J2 = 150.
 				double SumaWinien = 0;
 				double SumaMa = 0;
 				var oRange = ws.GetRange("C5:M" + lineNo) as object[,];
@@ -366,7 +366,7 @@ namespace JPK.Excel.Readers
 
 				ws.Cells[2, 1].Value = model.KontoZapisCtrl.LiczbaWierszyKontoZapis;
 				ws.Cells[2, 5].Value = JpkKwota.ToDouble(model.KontoZapisCtrl.SumaWinien);
-				ws.Cells[2, 6].Value = JpkKwota.ToDouble(model.KontoZapisCtrl.SumaMa);
+				ws.Cells[2, 10].Value = JpkKwota.ToDouble(model.KontoZapisCtrl.SumaMa);
 			}
 			if (error != "")
 			{
