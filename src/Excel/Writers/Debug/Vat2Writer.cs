@@ -137,7 +137,7 @@ namespace JPK.Excel.Writers.Debug
                 // New rows start just below the last used row. Example: 2 rows after a last used
                 // row of 4 fill rows 5 and 6.
                 var l = getLastRowId(worksheet) + 1;
-                worksheet.SetRangeValue("A" + l + ":AL" + (model.Sprzedaz.Count + l - 1), worksheetdata);
+                worksheet.SetRangeValue("A" + l + ":AM" + (model.Sprzedaz.Count + l - 1), worksheetdata);
                 //wraping text in cell
                 worksheet.RangeWrape("A" + l + ":A" + (model.Sprzedaz.Count + l - 1));
             }
@@ -159,9 +159,7 @@ namespace JPK.Excel.Writers.Debug
             if (model.Zakup.Count > 0)
             {
                 var l = getLastRowId(worksheet) + 1;
-                // The purchase range ends at column P, which is narrower than the 18-column range
-                // used for schema 3.
-                worksheet.SetRangeValue("A" + l + ":P" + (model.Zakup.Count + l - 1), worksheetdata);
+                worksheet.SetRangeValue("A" + l + ":Q" + (model.Zakup.Count + l - 1), worksheetdata);
                 //wraping text in cell
                 worksheet.RangeWrape("A" + l + ":A" + (model.Zakup.Count + l - 1));
             }

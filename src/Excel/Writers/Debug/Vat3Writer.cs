@@ -136,7 +136,7 @@ namespace JPK.Excel.Writers.Debug
                 // in place. With 3 rows and a last used row of 4, l is 5 and the range ends at row
                 // 7.
                 var l = getLastRowId(worksheet) + 1;
-                worksheet.SetRangeValue("A" + l + ":AL" + (model.Sprzedaz.Count + l - 1), worksheetdata);
+                worksheet.SetRangeValue("A" + l + ":AM" + (model.Sprzedaz.Count + l - 1), worksheetdata);
                 //wraping text in cell
                 worksheet.RangeWrape("A" + l + ":A" + (model.Sprzedaz.Count + l - 1));
             }
