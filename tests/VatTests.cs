@@ -125,7 +125,7 @@ namespace JPK.Tests
             {
                 var naglowek = Sheet(package, "Nagłówek");
                 Assert.Equal(new object[] { "JPK_VAT", "JPK_VAT (3)", "1-1", "3" }, new[] { "B5", "B6", "B7", "B8" }.Select(c => naglowek.Cells[c].Value));
-                Assert.True(Helper.checkIfSchemaIsValid("JPK_VAT", "3", "1-1"));
+                Assert.True(Helper.checkIfSchemaIsValid((string)naglowek.Cells["B5"].Value, (string)naglowek.Cells["B8"].Value, (string)naglowek.Cells["B7"].Value));
                 Assert.Equal(new object[] { "System", "Firma Testowa Sp. z o.o.", "1111111111", "biuro@firma.example" }, new[] { "B15", "E5", "E6", "E7" }.Select(c => naglowek.Cells[c].Value));
             }
         }
