@@ -88,6 +88,11 @@ namespace JPK.Helpers
                 if (wariant == "3" && wersjaSchemy == "1-0")
                     return true;
             }
+            else if (type == "JPK_FA_DEBUG")
+            {
+                if (wariant == "1" && wersjaSchemy == "1-0")
+                    return true;
+            }
             else if (type == "JPK_MAG")
             {
                 if (wariant == "1" && wersjaSchemy == "1-0")
