@@ -588,7 +588,7 @@ namespace JPK.Xml.Readers
                                     {
                                         if (reader.LocalName.Equals("ZamowienieWiersz") && reader.NodeType == System.Xml.XmlNodeType.EndElement)
                                         {
-                                            obj.Error = validationErrorMessage;
+                                            obj1.Error = validationErrorMessage;
                                             break;
                                         }
                                         if (reader.NodeType == System.Xml.XmlNodeType.Element)
@@ -637,7 +637,7 @@ namespace JPK.Xml.Readers
                     {
                         if (reader.LocalName.Equals("ZamowienieCtrl") && reader.NodeType == System.Xml.XmlNodeType.EndElement)
                         {
-                            model.FakturaWierszCtrl.Error = validationErrorMessage;
+                            model.ZamowienieCtrl.Error = validationErrorMessage;
                             break;
                         }
                         if (reader.NodeType == System.Xml.XmlNodeType.Element)
