@@ -66,13 +66,13 @@ namespace JPK.Templates
             naglowek.Protection.IsProtected = false;
             // Each template lays out its header differently. Cells are (row, column), 1-based, so
             // [13, 5] is E13. Cell B15 takes NazwaSystemu, KodUrzedu or DomyslnyKodWaluty
-            // depending on the type.
+            // depending on the type; V7K has Kwartal in B14 and NazwaSystemu in B16.
             switch (type)
             {
                 case JpkType.V7M:
                 case JpkType.V7MDebug:
                 case JpkType.V7K:
-                    naglowek.Cells[15, 2].Value = podmiot.NazwaSystemu;
+                    naglowek.Cells[type == JpkType.V7K ? 16 : 15, 2].Value = podmiot.NazwaSystemu;
                     naglowek.Cells[13, 5].Value = podmiot.PelnaNazwa;
                     naglowek.Cells[19, 5].Value = podmiot.NIP;
                     naglowek.Cells[20, 5].Value = podmiot.Email;
