@@ -47,7 +47,7 @@ namespace JPK.Excel.Writers
             //Validacja sprzedaż
             if (lastRow > 4)
             {
-                object[,] valuesArray = sheet.GetRange("E6:E" + lastRow) as object[,];
+                object[,] valuesArray = sheet.GetRange("F6:F" + lastRow) as object[,];
                 for (int i = 0; i < valuesArray.GetLength(0); i++)
                     invDate.Add(valuesArray[i, 0]?.ToString());
             }
@@ -85,7 +85,7 @@ namespace JPK.Excel.Writers
                 dynamic tmp = sheet.GetRange("D6:F" + lastRow);
                 object[,] valuesArray = tmp;
                 for (int i = 0; i < valuesArray.GetLength(0); i++)
-                    invDate.Add(valuesArray[i, 3]?.ToString() + LanguageHelper.getName("walidacja_vat_duplikat_zakup_2") + valuesArray[i, 0]?.ToString());
+                    invDate.Add(valuesArray[i, 2]?.ToString() + LanguageHelper.getName("walidacja_vat_duplikat_zakup_2") + valuesArray[i, 0]?.ToString());
             }
 
             var invoce = invDate

@@ -34,7 +34,7 @@ namespace JPK.Excel.Writers
         public string TestSprzedaz()
         {
 
-            // Sheet 3 is the sales register; only column E from row 6 down is read as the document
+            // Sheet 3 is the sales register; only column F from row 6 down is read as the document
             // number, and rows above 6 are template header rows.
             ExcelWorksheet excelWorkSheet_S = getWorkSheet(this.excelWorkBook, 3, "Sprzedaż");
             excelWorkSheet_S.Protection.IsProtected = false;
@@ -44,7 +44,7 @@ namespace JPK.Excel.Writers
             // no duplicates are reported.
             if (last_row_S > 4)//4 - variable but is still the same in the template when moving the table
             {
-                object[,] data_P = excelWorkSheet_S.GetRange("E6:E" + last_row_S) as object[,];
+                object[,] data_P = excelWorkSheet_S.GetRange("F6:F" + last_row_S) as object[,];
                 for (int i = 0; i < data_P.GetLength(0); i++)
                 {
                     data_List_Invoic1.Add(data_P[i, 0]?.ToString());
@@ -372,13 +372,13 @@ namespace JPK.Excel.Writers
                 // next.
                 string err = "";
                 _out[i, 1] = TypeConverter.JpkString.ToString(model.Sprzedaz[i].LpSprzedazy, "Lp Sprzedazy", true, ref err);
-                _out[i, 2] = TypeConverter.JpkString.ToString(model.Sprzedaz[i].KodKrajuNadaniaTin, "Kod Kraju Nadania TIN", true, ref err);
+                _out[i, 2] = TypeConverter.JpkString.ToString(model.Sprzedaz[i].KodKrajuNadaniaTin, "Kod Kraju Nadania TIN", false, ref err);
                 _out[i, 3] = TypeConverter.JpkString.ToString(model.Sprzedaz[i].NrKontrahenta, "Nr Kontrahenta", true, ref err);
                 _out[i, 4] = TypeConverter.JpkString.ToString(model.Sprzedaz[i].NazwaKontrahenta, "Nazwa Kontrahenta", true, ref err);
                 _out[i, 5] = TypeConverter.JpkString.ToString(model.Sprzedaz[i].DowodSprzedazy, "Dowod Sprzedazy", true, ref err);
                 _out[i, 6] = TypeConverter.JpkDate.ToString(model.Sprzedaz[i].DataWystawienia, "Data Wystawienia", true, ref err);
                 _out[i, 7] = TypeConverter.JpkDate.ToString(model.Sprzedaz[i].DataSprzedazy, "Data Sprzedazy", false, ref err);
-                _out[i, 8] = TypeConverter.JpkString.ToString(model.Sprzedaz[i].TypDokumentu, "Typ dokumentu", true, ref err);
+                _out[i, 8] = TypeConverter.JpkString.ToString(model.Sprzedaz[i].TypDokumentu, "Typ dokumentu", false, ref err);
 
                 // From here on, values go through the amount converter, including the GTU and
                 // procedure markers.
@@ -465,7 +465,7 @@ namespace JPK.Excel.Writers
                 _out[i, 5] = TypeConverter.JpkString.ToString(model.Zakup[i].DowodZakupu, "Dowod Zakupu", true, ref err);
                 _out[i, 6] = TypeConverter.JpkDate.ToString(model.Zakup[i].DataZakupu, "Data Zakupu", true, ref err);
                 _out[i, 7] = TypeConverter.JpkDate.ToString(model.Zakup[i].DataWplywu, "Data Wplywu", false, ref err);
-                _out[i, 8] = TypeConverter.JpkString.ToString(model.Zakup[i].DokumentZakupu, "Dokument Zakupu", true, ref err);
+                _out[i, 8] = TypeConverter.JpkString.ToString(model.Zakup[i].DokumentZakupu, "Dokument Zakupu", false, ref err);
                 // MPP and IMP are choice fields here, while on the sales side MPP is passed
                 // through the amount converter.
                 _out[i, 9] = TypeConverter.TWybor1.ToString(model.Zakup[i].MPP, "MPP", false, ref err);

@@ -56,7 +56,7 @@ namespace JPK.Excel.Writers
             if (ls > 4)
             {
                 //Wartrość maksymalna zmiennych
-                object[,] valueArray = wsSprzedaz.GetRange($"E6:E{ls}") as object[,];
+                object[,] valueArray = wsSprzedaz.GetRange($"F6:F{ls}") as object[,];
 
                 // The range comes back as a two-dimensional array with one row per sheet row, so
                 // only its first dimension is walked.
@@ -67,7 +67,7 @@ namespace JPK.Excel.Writers
                     il.Add(valueArray[i, 0]?.ToString());
                 }
             }
-            // Keeps one copy of each value that occurs more than once. For example, E6..E9 =
+            // Keeps one copy of each value that occurs more than once. For example, F6..F9 =
             // "F/1", "F/2", "F/1", "F/1" yields only "F/1".
             var query = from item in il
                         group item by item into g
@@ -83,7 +83,7 @@ namespace JPK.Excel.Writers
                 return null;
             }
 
-            // Lists every repeated column E value once, joined with ", ", under a localized
+            // Lists every repeated column F value once, joined with ", ", under a localized
             // heading. Aggregate is safe here because this line runs only when at least one
             // duplicate exists.
             return LanguageHelper.getName("walidacja_vat_duplikat_sprzedaz") + " \n" + duplikat.Aggregate((i, j) => i + ", " + j) + "\n";
@@ -110,10 +110,10 @@ namespace JPK.Excel.Writers
 
                 for (int i = 0; i <= valueArray.GetLength(0) - 1; i++)
                 {
-                    // Each entry joins column F (index 3) and column D (index 0) around a
+                    // Each entry joins column F (index 2) and column D (index 0) around a
                     // localized separator, so a purchase counts as a duplicate only when both
                     // values repeat in another row.
-                    il.Add(valueArray[i, 3]?.ToString() + LanguageHelper.getName("walidacja_vat_duplikat_zakup_2") + valueArray[i, 0]?.ToString());
+                    il.Add(valueArray[i, 2]?.ToString() + LanguageHelper.getName("walidacja_vat_duplikat_zakup_2") + valueArray[i, 0]?.ToString());
                 }
             }
             var query = from item in il

@@ -26,7 +26,7 @@ namespace JPK.Excel.Writers
         }
 
         /// <summary>
-        /// Looks for repeated values in column E of the sales sheet, starting at row 6. It returns
+        /// Looks for repeated values in column F of the sales sheet, starting at row 6. It returns
         /// null when nothing repeats. Otherwise it returns a localized heading, then each repeated
         /// value once, joined with ", ".
         /// </summary>
@@ -43,7 +43,7 @@ namespace JPK.Excel.Writers
             {
                 // The returned array is zero-based. Array row 0 is sheet row 6, so for a last row
                 // of 9 the loop reads 4 values.
-                var range = excelWorkSheet.GetRange($"E6:E{lastRow}") as object[,];
+                var range = excelWorkSheet.GetRange($"F6:F{lastRow}") as object[,];
                 for (int i = 0; i < range.GetLength(0); i++)
                 {
                     // An empty cell becomes a null entry. GroupBy treats null as a key like any

@@ -38,11 +38,11 @@ namespace JPK.Excel.Writers.Debug
             int lastRow = getLastRowId(worksheet);
 
             var nr = new List<string>();
-            //  E6
+            //  F6
             if (lastRow > 4)
             {
                 // Data rows start at row 6 of the sales sheet, so array row i is sheet row 6 + i.
-                var arr = worksheet.GetRange("E6:E" + lastRow) as object[,];
+                var arr = worksheet.GetRange("F6:F" + lastRow) as object[,];
                 for (int i = 0; i<arr.GetLength(0); i++)
                 {
                     // The null-conditional keeps empty cells as null entries without throwing.
@@ -89,7 +89,7 @@ namespace JPK.Excel.Writers.Debug
                 {
                     // Each key joins cell values with localized text between them, so the same key
                     // text is what appears in the warning list.
-                    nr.Add(arr[i, 3]?.ToString() + LanguageHelper.getName("walidacja_vat_duplikat_zakup_2") + arr[i, 0]?.ToString() );
+                    nr.Add(arr[i, 2]?.ToString() + LanguageHelper.getName("walidacja_vat_duplikat_zakup_2") + arr[i, 0]?.ToString() );
                 }
             }
 
