@@ -1,0 +1,293 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Xml.Linq;
+using JPK.Excel.Writers.Validators;
+using JPK.Helpers;
+using JPK.Models;
+using OfficeOpenXml;
+using Xunit;
+using ExcelReaders = JPK.Excel.Readers;
+using ExcelWriters = JPK.Excel.Writers;
+using XmlReaders = JPK.Xml.Readers;
+using XmlWriters = JPK.Xml.Writers;
+
+namespace JPK.Tests
+{
+    /// <summary>JPK_V7M and JPK_V7K (the same layout; V7K adds the quarter) and the V7M debug form.</summary>
+    public class V7Tests : JpkTest
+    {
+        internal static readonly XNamespace Ns = "http://crd.gov.pl/wzor/2020/05/08/9393/";
+
+        /// <summary>A V7M/V7K file; the rows are built with Sprzedaz and Zakup.</summary>
+        internal string JpkFile(string form, string sprzedaz, string zakup, string kod = "JPK_VAT")
+        {
+            bool k = form == "V7K";
+            string path = TempFile(form + ".xml");
+            File.WriteAllText(path, "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" +
+                "<JPK xmlns=\"http://crd.gov.pl/wzor/2020/05/08/9393/\" xmlns:etd=\"http://crd.gov.pl/xml/schematy/dziedzinowe/mf/2020/03/11/eD/DefinicjeTypy/\">" +
+                $"<Naglowek><KodFormularza kodSystemowy=\"JPK_{form} (1)\" wersjaSchemy=\"1-2E\">{kod}</KodFormularza><WariantFormularza>1</WariantFormularza>" +
+                "<DataWytworzeniaJPK>2024-02-01T10:00:00</DataWytworzeniaJPK><NazwaSystemu>System</NazwaSystemu><CelZlozenia poz=\"P_7\">1</CelZlozenia>" +
+                "<KodUrzedu>1471</KodUrzedu><Rok>2024</Rok><Miesiac>3</Miesiac></Naglowek>" +
+                "<Podmiot1 rola=\"Podatnik\"><OsobaFizyczna><etd:NIP>1111111111</etd:NIP><etd:ImiePierwsze>Jan</etd:ImiePierwsze><etd:Nazwisko>Nowak</etd:Nazwisko>" +
+                "<etd:DataUrodzenia>1980-05-01</etd:DataUrodzenia><Email>jan@firma.example</Email></OsobaFizyczna></Podmiot1>" +
+                "<Deklaracja><Naglowek><KodFormularzaDekl kodSystemowy=\"VAT-7 (21)\" kodPodatku=\"VAT\" rodzajZobowiazania=\"Z\" wersjaSchemy=\"1-2E\">VAT-7</KodFormularzaDekl>" +
+                $"<WariantFormularzaDekl>21</WariantFormularzaDekl>{(k ? "<Kwartal>1</Kwartal>" : "")}</Naglowek>" +
+                "<PozycjeSzczegolowe><P_15>500</P_15><P_16>115</P_16><P_38>115</P_38><P_51>15</P_51></PozycjeSzczegolowe><Pouczenia>1</Pouczenia></Deklaracja>" +
+                $"<Ewidencja>{sprzedaz}<SprzedazCtrl><LiczbaWierszySprzedazy>2</LiczbaWierszySprzedazy><PodatekNalezny>115.00</PodatekNalezny></SprzedazCtrl>" +
+                $"{zakup}<ZakupCtrl><LiczbaWierszyZakupow>2</LiczbaWierszyZakupow><PodatekNaliczony>100.00</PodatekNaliczony></ZakupCtrl></Ewidencja></JPK>");
+            return path;
+        }
+
+        internal static string Sprzedaz(string dowod, params string[] k16)
+        {
+            return string.Concat(k16.Select((k, i) => $"<SprzedazWiersz><LpSprzedazy>{i + 1}</LpSprzedazy><NrKontrahenta>222222222{i}</NrKontrahenta>" +
+                $"<NazwaKontrahenta>Odbiorca {i + 1}</NazwaKontrahenta><DowodSprzedazy>{dowod ?? "FS/" + (i + 1)}</DowodSprzedazy><DataWystawienia>2024-03-0{i + 1}</DataWystawienia>" +
+                $"<GTU_01>1</GTU_01><K_15>500.00</K_15><K_16>{k}</K_16></SprzedazWiersz>"));
+        }
+
+        internal static string Zakup(params string[] dowody)
+        {
+            return string.Concat(dowody.Select((d, i) => $"<ZakupWiersz><LpZakupu>{i + 1}</LpZakupu><NrDostawcy>3333333333</NrDostawcy><NazwaDostawcy>Dostawca</NazwaDostawcy>" +
+                $"<DowodZakupu>{d}</DowodZakupu><DataZakupu>2024-03-10</DataZakupu><K_42>200.00</K_42><K_43>46.00</K_43><K_46>4.00</K_46>{(i == 0 ? "<K_46_NETTO>20.00</K_46_NETTO>" : "")}</ZakupWiersz>"));
+        }
+
+        private static JpkType Type(string form) { return form == "V7K" ? JpkType.V7K : JpkType.V7M; }
+
+        /// <summary>The K_16 of the sales rows, then the document numbers of the purchases.</summary>
+        private static IEnumerable<string> Rows(Model model)
+        {
+            var k = model as Models.V7K.V7KModel;
+            var m = model as Models.V7M.V7MModel;
+            return k != null ? k.Sprzedaz.Select(w => w.K_16).Concat(k.Zakup.Select(w => w.DowodZakupu))
+                : m.Sprzedaz.Select(w => w.K_16).Concat(m.Zakup.Select(w => w.DowodZakupu));
+        }
+
+        internal static string Duplicates(string sprzedaz, string zakup)
+        {
+            return LanguageHelper.getName("walidacja_vat_duplikat_sprzedaz") + " \n" + sprzedaz + "\n" +
+                LanguageHelper.getName("walidacja_vat_duplikat_zakup") + " \n" + zakup + LanguageHelper.getName("walidacja_vat_duplikat_zakup_2") + "3333333333\n";
+        }
+
+        /// <summary>A new template filled as a user fills it: the period, the office, two sales and two purchases.</summary>
+        private string FilledWorkbook(string form, object dataWystawienia2 = null, string kodKraju = null, int sprzedazRows = 2)
+        {
+            bool k = form == "V7K";
+            string path = TempFile(form + ".xlsx");
+            using (var package = NewTemplate(Type(form), form + ".xlsx"))
+            {
+                var naglowek = Sheet(package, "Nagłówek");
+                naglowek.Cells["B12"].Value = 2024.0;
+                naglowek.Cells["B13"].Value = 3.0;
+                if (k) naglowek.Cells["B14"].Value = 1.0;
+                naglowek.Cells[k ? "B17" : "B16"].Value = "1471";
+                var deklaracja = Sheet(package, "Deklaracja");
+                deklaracja.Cells["C8"].Value = 1000.0;   // P_15
+                deklaracja.Cells["D8"].Value = 230.0;    // P_16
+                deklaracja.Cells["D23"].Value = 230.0;   // P_38
+                deklaracja.Cells["D36"].Value = 184.0;   // P_51
+                deklaracja.Cells["D54"].Value = 0.0;     // P_69
+                var sprzedaz = Sheet(package, "Sprzedaż");
+                for (int i = 0; i < sprzedazRows; i++)
+                {
+                    int r = 6 + i;
+                    sprzedaz.Cells[r, 3].Value = kodKraju;
+                    sprzedaz.Cells[r, 4].Value = "222222222" + i;
+                    sprzedaz.Cells[r, 5].Value = "Odbiorca " + (i + 1);
+                    sprzedaz.Cells[r, 6].Value = "FS/" + (i + 1);
+                    sprzedaz.Cells[r, 7].Value = i == 1 && dataWystawienia2 != null ? dataWystawienia2 : new DateTime(2024, 3, 1 + i);
+                    sprzedaz.Cells["J" + r].Value = 1.0;       // GTU_01
+                    sprzedaz.Cells["AP" + r].Value = 500.0;    // K_15
+                    sprzedaz.Cells["AQ" + r].Value = 115.0;    // K_16
+                }
+                var zakup = Sheet(package, "Zakup");
+                for (int i = 0; i < 2; i++)
+                {
+                    int r = 6 + i;
+                    zakup.Cells[r, 4].Value = "3333333333";
+                    zakup.Cells[r, 5].Value = "Dostawca";
+                    zakup.Cells[r, 6].Value = "FZ/" + (i + 1);
+                    zakup.Cells[r, 7].Value = new DateTime(2024, 3, 10);
+                    zakup.Cells["N" + r].Value = 200.0;   // K_42
+                    zakup.Cells["O" + r].Value = 46.0;    // K_43
+                }
+                package.Save();
+            }
+            return path;
+        }
+
+        private static bool ExcelToJpk(string form, string xlsx, string xml)
+        {
+            return form == "V7K"
+                ? ExcelToJpk(new ExcelReaders.V7KReader(xlsx), new XmlWriters.V7KWriter(xlsx), new V7KValidator(xlsx), xml)
+                : ExcelToJpk(new ExcelReaders.V7MReader(xlsx), new XmlWriters.V7MWriter(xlsx), new V7MValidator(xlsx), xml);
+        }
+
+        private static XmlReaders.Reader XmlReader(string form, string path)
+        {
+            return form == "V7K" ? (XmlReaders.Reader)new XmlReaders.V7KReader(path, true) : new XmlReaders.V7MReader(path, true);
+        }
+
+        private static ExcelWriters.Writer ExcelWriter(string form, string path)
+        {
+            return form == "V7K" ? (ExcelWriters.Writer)new ExcelWriters.V7KWriter(path) : new ExcelWriters.V7MWriter(path);
+        }
+
+        [Theory, InlineData("V7M"), InlineData("V7K")]
+        public void NewTemplateHoldsHeaderAndCompanyData(string form)
+        {
+            using (var package = NewTemplate(Type(form), "nowy.xlsx"))
+            {
+                var naglowek = Sheet(package, "Nagłówek");
+                Assert.Equal(new object[] { "JPK_VAT", $"JPK_{form} (1)", "1-2E", "1" }, new[] { "B5", "B6", "B7", "B8" }.Select(c => naglowek.Cells[c].Value));
+                Assert.True(Helper.checkIfSchemaIsValid("JPK_VAT", "1", "1-2E"));
+                Assert.Equal("System", naglowek.Cells[form == "V7K" ? "B16" : "B15"].Value);
+                Assert.Equal("Firma Testowa Sp. z o.o.", naglowek.Cells["E13"].Value);
+                Assert.Equal("1111111111", naglowek.Cells["E19"].Value);
+                Assert.Equal("biuro@firma.example", naglowek.Cells["E20"].Value);
+            }
+        }
+
+        [Theory, InlineData("V7M"), InlineData("V7K")]
+        public void ExcelToJpkWritesValidFile(string form)
+        {
+            string xml = TempFile("out.xml");
+
+            Assert.True(ExcelToJpk(form, FilledWorkbook(form), xml));
+
+            var jpk = XDocument.Load(xml).Root;
+            var naglowek = jpk.Element(Ns + "Naglowek");
+            Assert.Equal($"JPK_{form} (1)", (string)naglowek.Element(Ns + "KodFormularza").Attribute("kodSystemowy"));
+            Assert.Equal(new[] { "1471", "2024", "3" }, new[] { "KodUrzedu", "Rok", "Miesiac" }.Select(n => (string)naglowek.Element(Ns + n)));
+            Assert.Equal("1111111111", (string)jpk.Element(Ns + "Podmiot1").Element(Ns + "OsobaNiefizyczna").Element(Ns + "NIP"));
+            var deklaracja = jpk.Element(Ns + "Deklaracja");
+            Assert.Equal(form == "V7K" ? "1" : null, (string)deklaracja.Element(Ns + "Naglowek").Element(Ns + "Kwartal"));
+            Assert.Equal(new[] { "1000", "230", "230", "184", "0" }, new[] { "P_15", "P_16", "P_38", "P_51", "P_69" }.Select(n => (string)deklaracja.Element(Ns + "PozycjeSzczegolowe").Element(Ns + n)));
+            var ewidencja = jpk.Element(Ns + "Ewidencja");
+            var sprzedaz = ewidencja.Elements(Ns + "SprzedazWiersz").ToList();
+            Assert.Equal(new[] { "FS/1", "FS/2" }, sprzedaz.Select(w => (string)w.Element(Ns + "DowodSprzedazy")));
+            Assert.Equal(new[] { "2024-03-01", "2024-03-02" }, sprzedaz.Select(w => (string)w.Element(Ns + "DataWystawienia")));
+            Assert.Equal(new[] { "1", "500.00", "115.00" }, new[] { "GTU_01", "K_15", "K_16" }.Select(n => (string)sprzedaz[1].Element(Ns + n)));
+            Assert.Equal(new[] { "2", "230.00" }, ewidencja.Element(Ns + "SprzedazCtrl").Elements().Select(e => e.Value));
+            Assert.Equal(new[] { "FZ/1", "FZ/2" }, ewidencja.Elements(Ns + "ZakupWiersz").Select(w => (string)w.Element(Ns + "DowodZakupu")));
+            Assert.Equal(new[] { "2", "92.00" }, ewidencja.Element(Ns + "ZakupCtrl").Elements().Select(e => e.Value));
+        }
+
+        [Theory, InlineData("V7M"), InlineData("V7K")]
+        public void ExcelToJpkRefusesBadValuesAndMarksThemInWorkbook(string form)
+        {
+            // a date the reader cannot read: the reader stops and marks the row
+            string xlsx = FilledWorkbook(form, dataWystawienia2: "32.13.2024");
+            Assert.False(ExcelToJpk(form, xlsx, TempFile("a.xml")));
+            using (var package = new ExcelPackage(new FileInfo(xlsx)))
+            {
+                var sprzedaz = Sheet(package, "Sprzedaż");
+                Assert.Null(sprzedaz.Cells["A6"].Value);
+                Assert.Contains("Data Wystawienia", (string)sprzedaz.Cells["A7"].Value);
+                Assert.Equal(2.0, sprzedaz.Cells["B7"].Value);
+            }
+
+            // a country code the schema refuses: the validator stops, writes the row errors and saves no file
+            xlsx = FilledWorkbook(form, kodKraju: "pl");
+            Assert.False(ExcelToJpk(form, xlsx, TempFile("b.xml")));
+            Assert.False(File.Exists(TempFile("b.xml")));
+            using (var package = new ExcelPackage(new FileInfo(xlsx)))
+            {
+                Assert.Contains("KodKrajuNadaniaTIN", (string)Sheet(package, "Sprzedaż").Cells["A6"].Value);
+                Assert.Contains("KodKrajuNadaniaTIN", (string)Sheet(package, "Sprzedaż").Cells["A7"].Value);
+                Assert.Null(Sheet(package, "Zakup").Cells["A6"].Value);
+                Assert.Empty((string)Sheet(package, "Walidacja").Cells["B2"].Value);
+            }
+        }
+
+        [Theory, InlineData("V7M"), InlineData("V7K")]
+        public void JpkToExcelWritesRegistersAndSchemaErrors(string form)
+        {
+            string xlsx = TempFile("wynik.xlsx");
+
+            string output = JpkToExcel(XmlReader(form, JpkFile(form, Sprzedaz("FS/1", "115.00", "1.234"), Zakup("FZ/1", "FZ/1"))), ExcelWriter(form, TempFile("t.xlsx")), xlsx);
+
+            Assert.Equal(Duplicates("FS/1", "FZ/1"), output);
+            using (var package = new ExcelPackage(new FileInfo(xlsx)))
+            {
+                var naglowek = Sheet(package, "Nagłówek");
+                Assert.Equal(new object[] { "JPK_VAT", $"JPK_{form} (1)", "2024", "3" }, new[] { "B5", "B6", "B12", "B13" }.Select(c => naglowek.Cells[c].Value));
+                Assert.Equal(form == "V7K" ? "1" : null, naglowek.Cells["B14"].Value);
+                Assert.Equal(new object[] { "Jan", "Nowak", "1980-05-01", "1111111111" }, new[] { "E15", "E16", "E17", "E19" }.Select(c => naglowek.Cells[c].Value));
+                Assert.Equal(new object[] { "500", "115", "115", "15" }, new[] { "C8", "D8", "D23", "D36" }.Select(c => Sheet(package, "Deklaracja").Cells[c].Value));
+                var sprzedaz = Sheet(package, "Sprzedaż");
+                Assert.Equal(new object[] { null, "1", null, "2222222220", "Odbiorca 1", "FS/1", "2024-03-01" }, Enumerable.Range(1, 7).Select(c => sprzedaz.Cells[6, c].Value));
+                Assert.Equal(new object[] { 1.0, 500.0, 115.0 }, new[] { "J6", "AP6", "AQ6" }.Select(c => sprzedaz.Cells[c].Value));
+                Assert.Contains(":K_16'", (string)sprzedaz.Cells["A7"].Value);
+                Assert.Equal(1.234, sprzedaz.Cells["AQ7"].Value);
+                Assert.Equal(new object[] { 2.0, 115.0 }, new[] { "A2", "B2" }.Select(c => sprzedaz.Cells[c].Value));
+                var zakup = Sheet(package, "Zakup");
+                Assert.Equal(new object[] { "FZ/1", "2024-03-10", 200.0, 46.0, 4.0 }, new[] { "F7", "G7", "N7", "O7", "R7" }.Select(c => zakup.Cells[c].Value));
+                Assert.Null(Sheet(package, "Walidacja").Cells["B2"].Value);
+            }
+        }
+
+        [Fact]
+        public void DebugJpkToExcelShowsNetAmountsAndSchemaErrors()
+        {
+            string xlsx = TempFile("debug.xlsx");
+            string jpk = JpkFile("V7M", Sprzedaz("FS/1", "1.234", "115.00"), Zakup("FZ/1", "FZ/1"), "JPK_VAT_DEBUG");
+
+            string output = JpkToExcel(new XmlReaders.Debug.V7MReader(jpk, true), new ExcelWriters.Debug.V7MWriter(TempFile("t.xlsx")), xlsx);
+
+            Assert.Equal(Duplicates("FS/1", "FZ/1"), output);
+            using (var package = new ExcelPackage(new FileInfo(xlsx)))
+            {
+                Assert.Equal(new object[] { "JPK_VAT_DEBUG", "JPK_V7M (1)" }, new[] { "B5", "B6" }.Select(c => Sheet(package, "Nagłówek").Cells[c].Value));
+                Assert.Null(Sheet(package, "Walidacja").Cells["B2"].Value);
+                Assert.Equal("115", Sheet(package, "Deklaracja").Cells["D23"].Value);
+                var sprzedaz = Sheet(package, "Sprzedaż");
+                Assert.Contains(":K_16'", (string)sprzedaz.Cells["A6"].Value);
+                Assert.Equal(new object[] { null, "2", "FS/1", 115.0 }, new[] { "A7", "B7", "F7", "AQ7" }.Select(c => sprzedaz.Cells[c].Value));
+                var zakup = Sheet(package, "Zakup");
+                Assert.Equal(new object[] { "FZ/1", 4.0, 20.0, null }, new[] { "F6", "R6", "S6", "T6" }.Select(c => zakup.Cells[c].Value));
+            }
+        }
+
+        [Theory, InlineData("V7M"), InlineData("V7K")]
+        public void DemoKeepsOnlyTheFirstRows(string form)
+        {
+            Assert.True(AppConfig.Client.IsDemo);
+
+            string xml = TempFile("demo.xml");
+            Assert.True(ExcelToJpk(form, FilledWorkbook(form, sprzedazRows: 3), xml));
+            var ewidencja = XDocument.Load(xml).Root.Element(Ns + "Ewidencja");
+            Assert.Equal(AppConfig.DemoCreatorLinesNo, ewidencja.Elements(Ns + "SprzedazWiersz").Count());
+            Assert.Equal(AppConfig.DemoCreatorLinesNo.ToString(), (string)ewidencja.Element(Ns + "SprzedazCtrl").Element(Ns + "LiczbaWierszySprzedazy"));
+
+            var rows = Enumerable.Repeat("1.00", 7).ToArray();
+            using (var reader = XmlReader(form, JpkFile(form, Sprzedaz(null, rows), Zakup(rows))))
+                Assert.Equal(2 * AppConfig.DemoLinesNo, Rows(reader.Read(0)).Count());
+        }
+
+        [Theory, InlineData("V7M"), InlineData("V7K")]
+        public void ReadingInChunksGivesTheSameRows(string form)
+        {
+            string path = JpkFile(form, Sprzedaz(null, "1.00", "2.00", "3.00"), Zakup("FZ/1"));
+            List<string> Chunks(int buffer)
+            {
+                var rows = new List<string>();
+                using (var reader = XmlReader(form, path))
+                {
+                    Model model;
+                    do
+                    {
+                        model = reader.Read(buffer);
+                        rows.AddRange(Rows(model));
+                    } while (!model.LoadFinished);
+                }
+                return rows;
+            }
+
+            Assert.Equal(new[] { "1.00", "2.00", "3.00", "FZ/1" }, Chunks(0));
+            Assert.Equal(Chunks(0), Chunks(1));
+        }
+    }
+}
