@@ -268,9 +268,8 @@ namespace JPK.Xml.Readers
                             break;
                         }
                         // This inner Naglowek writes into the same info.Naglowek as the file-level
-                        // header, adding the Dekl form code and Kwartal. Its Error replaces the
-                        // one stored by the file-level header block, since both assign
-                        // info.Naglowek.Error.
+                        // header, adding the Dekl form code and Kwartal. Its Error is added to the
+                        // one stored by the file-level header block.
                         if(reader.LocalName.Equals("Naglowek") && reader.NodeType != XmlNodeType.EndElement)
                         {
                             validationErrorMessage = "";
@@ -283,7 +282,7 @@ namespace JPK.Xml.Readers
                                 // the outer loop.
                                 if(reader.LocalName.Equals("Naglowek") && reader.NodeType == XmlNodeType.EndElement)
                                 {
-                                    info.Naglowek.Error = validationErrorMessage;
+                                    info.Naglowek.Error += validationErrorMessage;
                                     break;
                                 }
 

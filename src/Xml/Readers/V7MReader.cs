@@ -266,9 +266,9 @@ namespace JPK.Xml.Readers
                             {
                                 if (reader.LocalName.Equals("Naglowek") && reader.NodeType == System.Xml.XmlNodeType.EndElement)
                                 {
-                                    // This overwrites any error text that the top-level header
-                                    // stored earlier in model.Naglowek.
-                                    model.Naglowek.Error = validationErrorMessage;
+                                    // Added to the error text that the top-level header stored
+                                    // earlier in model.Naglowek.
+                                    model.Naglowek.Error += validationErrorMessage;
                                     break;
                                 }
                                 

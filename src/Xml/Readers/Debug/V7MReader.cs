@@ -242,7 +242,7 @@ namespace JPK.Xml.Readers.Debug
                         }
                         #region Naglowek
                         // This nested header writes into the same Model.Naglowek object as the
-                        // file header. Its Error at the closing tag replaces the one stored for
+                        // file header. Its Error at the closing tag is added to the one stored for
                         // the file header.
                         if (reader.LocalName.Equals("Naglowek") && reader.NodeType != XmlNodeType.EndElement)
                         {
@@ -255,7 +255,7 @@ namespace JPK.Xml.Readers.Debug
                                     // The declaration's own error message is cleared here, so
                                     // Deklaracja.Error reflects only what follows the nested
                                     // header.
-                                    Model.Naglowek.Error = validationErrorMessage;
+                                    Model.Naglowek.Error += validationErrorMessage;
                                     break;
                                 }
 
