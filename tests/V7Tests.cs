@@ -22,7 +22,7 @@ namespace JPK.Tests
         internal static readonly XNamespace Ns = "http://crd.gov.pl/wzor/2020/05/08/9393/";
 
         /// <summary>A V7M/V7K file; the rows are built with Sprzedaz and Zakup.</summary>
-        internal string JpkFile(string form, string sprzedaz, string zakup, string kod = "JPK_VAT")
+        internal string JpkFile(string form, string sprzedaz, string zakup, string kod = "JPK_VAT", string urzad = "1471")
         {
             bool k = form == "V7K";
             string path = TempFile(form + ".xml");
@@ -30,7 +30,7 @@ namespace JPK.Tests
                 "<JPK xmlns=\"http://crd.gov.pl/wzor/2020/05/08/9393/\" xmlns:etd=\"http://crd.gov.pl/xml/schematy/dziedzinowe/mf/2020/03/11/eD/DefinicjeTypy/\">" +
                 $"<Naglowek><KodFormularza kodSystemowy=\"JPK_{form} (1)\" wersjaSchemy=\"1-2E\">{kod}</KodFormularza><WariantFormularza>1</WariantFormularza>" +
                 "<DataWytworzeniaJPK>2024-02-01T10:00:00</DataWytworzeniaJPK><NazwaSystemu>System</NazwaSystemu><CelZlozenia poz=\"P_7\">1</CelZlozenia>" +
-                "<KodUrzedu>1471</KodUrzedu><Rok>2024</Rok><Miesiac>3</Miesiac></Naglowek>" +
+                $"<KodUrzedu>{urzad}</KodUrzedu><Rok>2024</Rok><Miesiac>3</Miesiac></Naglowek>" +
                 "<Podmiot1 rola=\"Podatnik\"><OsobaFizyczna><etd:NIP>1111111111</etd:NIP><etd:ImiePierwsze>Jan</etd:ImiePierwsze><etd:Nazwisko>Nowak</etd:Nazwisko>" +
                 "<etd:DataUrodzenia>1980-05-01</etd:DataUrodzenia><Email>jan@firma.example</Email></OsobaFizyczna></Podmiot1>" +
                 "<Deklaracja><Naglowek><KodFormularzaDekl kodSystemowy=\"VAT-7 (21)\" kodPodatku=\"VAT\" rodzajZobowiazania=\"Z\" wersjaSchemy=\"1-2E\">VAT-7</KodFormularzaDekl>" +
@@ -207,7 +207,7 @@ namespace JPK.Tests
         {
             string xlsx = TempFile("wynik.xlsx");
 
-            string output = JpkToExcel(XmlReader(form, JpkFile(form, Sprzedaz("FS/1", "115.00", "1.234"), Zakup("FZ/1", "FZ/1"))), ExcelWriter(form, TempFile("t.xlsx")), xlsx);
+            string output = JpkToExcel(XmlReader(form, JpkFile(form, Sprzedaz("FS/1", "115.00", "1.234"), Zakup("FZ/1", "FZ/1"), urzad: "14")), ExcelWriter(form, TempFile("t.xlsx")), xlsx);
 
             Assert.Equal(Duplicates("FS/1", "FZ/1"), output);
             using (var package = new ExcelPackage(new FileInfo(xlsx)))
@@ -225,7 +225,7 @@ namespace JPK.Tests
                 Assert.Equal(new object[] { 2.0, 115.0 }, new[] { "A2", "B2" }.Select(c => sprzedaz.Cells[c].Value));
                 var zakup = Sheet(package, "Zakup");
                 Assert.Equal(new object[] { "FZ/1", "2024-03-10", 200.0, 46.0, 4.0 }, new[] { "F7", "G7", "N7", "O7", "R7" }.Select(c => zakup.Cells[c].Value));
-                Assert.Null(Sheet(package, "Walidacja").Cells["B2"].Value);
+                Assert.Contains(":KodUrzedu'", (string)Sheet(package, "Walidacja").Cells["B2"].Value);
             }
         }
 
