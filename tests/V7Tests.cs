@@ -229,6 +229,10 @@ namespace JPK.Tests
             }
         }
 
+        /// <summary>
+        /// A debug file carries JPK_VAT_DEBUG and K_46_NETTO, which the V7M schema its reader validates
+        /// against does not allow: the values are still written and the errors land in the error cells.
+        /// </summary>
         [Fact]
         public void DebugJpkToExcelShowsNetAmountsAndSchemaErrors()
         {
@@ -241,13 +245,15 @@ namespace JPK.Tests
             using (var package = new ExcelPackage(new FileInfo(xlsx)))
             {
                 Assert.Equal(new object[] { "JPK_VAT_DEBUG", "JPK_V7M (1)" }, new[] { "B5", "B6" }.Select(c => Sheet(package, "Nagłówek").Cells[c].Value));
-                Assert.Null(Sheet(package, "Walidacja").Cells["B2"].Value);
+                Assert.Contains(":KodFormularza'", (string)Sheet(package, "Walidacja").Cells["B2"].Value);
                 Assert.Equal("115", Sheet(package, "Deklaracja").Cells["D23"].Value);
                 var sprzedaz = Sheet(package, "Sprzedaż");
                 Assert.Contains(":K_16'", (string)sprzedaz.Cells["A6"].Value);
                 Assert.Equal(new object[] { null, "2", "FS/1", 115.0 }, new[] { "A7", "B7", "F7", "AQ7" }.Select(c => sprzedaz.Cells[c].Value));
                 var zakup = Sheet(package, "Zakup");
                 Assert.Equal(new object[] { "FZ/1", 4.0, 20.0, null }, new[] { "F6", "R6", "S6", "T6" }.Select(c => zakup.Cells[c].Value));
+                Assert.Contains("'K_46_NETTO'", (string)zakup.Cells["A6"].Value);
+                Assert.Null(zakup.Cells["A7"].Value);
             }
         }
 
