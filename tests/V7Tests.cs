@@ -295,5 +295,70 @@ namespace JPK.Tests
             Assert.Equal(new[] { "1.00", "2.00", "3.00", "FZ/1" }, Chunks(0));
             Assert.Equal(Chunks(0), Chunks(1));
         }
+
+        // ---- conversions offered by the Creator's JPK → Excel: V7M/V7K file → VAT-3 workbook and back
+
+        private string Vat3File(params string[] k20)
+        {
+            string path = TempFile("vat3.xml");
+            File.WriteAllText(path, "<?xml version=\"1.0\" encoding=\"UTF-8\"?><JPK xmlns=\"http://jpk.mf.gov.pl/wzor/2017/11/13/1113/\">" +
+                "<Naglowek><KodFormularza kodSystemowy=\"JPK_VAT (3)\" wersjaSchemy=\"1-1\">JPK_VAT</KodFormularza><WariantFormularza>3</WariantFormularza><CelZlozenia>0</CelZlozenia>" +
+                "<DataWytworzeniaJPK>2024-02-01T10:00:00</DataWytworzeniaJPK><DataOd>2024-03-01</DataOd><DataDo>2024-03-31</DataDo><NazwaSystemu>System</NazwaSystemu></Naglowek>" +
+                "<Podmiot1><NIP>1111111111</NIP><PelnaNazwa>Firma</PelnaNazwa></Podmiot1>" +
+                string.Concat(k20.Select((k, i) => $"<SprzedazWiersz><LpSprzedazy>{i + 1}</LpSprzedazy><NrKontrahenta>222222222{i}</NrKontrahenta><NazwaKontrahenta>Odbiorca {i + 1}</NazwaKontrahenta>" +
+                    $"<AdresKontrahenta>Adres</AdresKontrahenta><DowodSprzedazy>FS/1</DowodSprzedazy><DataWystawienia>2024-03-0{i + 1}</DataWystawienia><K_19>100.00</K_19><K_20>{k}</K_20></SprzedazWiersz>")) +
+                "<SprzedazCtrl><LiczbaWierszySprzedazy>2</LiczbaWierszySprzedazy><PodatekNalezny>23.00</PodatekNalezny></SprzedazCtrl>" +
+                string.Concat(k20.Select((k, i) => $"<ZakupWiersz><LpZakupu>{i + 1}</LpZakupu><NrDostawcy>3333333333</NrDostawcy><NazwaDostawcy>Dostawca</NazwaDostawcy><AdresDostawcy>Adres</AdresDostawcy>" +
+                    "<DowodZakupu>FZ/1</DowodZakupu><DataZakupu>2024-03-10</DataZakupu><K_45>200.00</K_45><K_46>46.00</K_46><K_50>4.00</K_50></ZakupWiersz>")) +
+                "<ZakupCtrl><LiczbaWierszyZakupow>2</LiczbaWierszyZakupow><PodatekNaliczony>100.00</PodatekNaliczony></ZakupCtrl></JPK>");
+            return path;
+        }
+
+        [Theory, InlineData("V7M"), InlineData("V7K")]
+        public void V7FileConvertsIntoVat3Workbook(string form)
+        {
+            string xlsx = TempFile("vat3.xlsx"), temp = TempFile("t.xlsx");
+            var writer = form == "V7K" ? (ExcelWriters.Writer)new ExcelWriters.Vat3FromV7KWriter(temp) : new ExcelWriters.Vat3FromV7MWriter(temp);
+
+            string output = JpkToExcel(XmlReader(form, JpkFile(form, Sprzedaz("FS/1", "115.00", "1.234"), Zakup("FZ/1", "FZ/1"), urzad: "14")), writer, xlsx);
+
+            Assert.Equal(Duplicates("FS/1", "FZ/1"), output);
+            using (var package = new ExcelPackage(new FileInfo(xlsx)))
+            {
+                var naglowek = Sheet(package, "Nagłówek");
+                Assert.Equal(new object[] { "JPK_VAT (3)", "2024-02-01T10:00:00", "1", "System", "1111111111" }, new[] { "B6", "B4", "B10", "B15", "E6" }.Select(c => naglowek.Cells[c].Value));
+                Assert.Contains(":KodUrzedu'", (string)Sheet(package, "Walidacja").Cells["B2"].Value);
+                var sprzedaz = Sheet(package, "Sprzedaż");
+                Assert.Equal(new object[] { null, "1", "2222222220", "Odbiorca 1", null, "FS/1", "2024-03-01", 500.0, 115.0 }, new[] { "A5", "B5", "C5", "D5", "E5", "F5", "G5", "N5", "O5" }.Select(c => sprzedaz.Cells[c].Value));
+                Assert.Contains(":K_16'", (string)sprzedaz.Cells["A6"].Value);
+                Assert.Equal(new object[] { 2.0, 115.0 }, new[] { "A2", "B2" }.Select(c => sprzedaz.Cells[c].Value));
+                var zakup = Sheet(package, "Zakup");
+                Assert.Equal(new object[] { "2", "3333333333", "FZ/1", "2024-03-10", 200.0, 46.0, 4.0 }, new[] { "B6", "C6", "F6", "G6", "K6", "L6", "O6" }.Select(c => zakup.Cells[c].Value));
+            }
+        }
+
+        [Theory, InlineData("V7M"), InlineData("V7K")]
+        public void Vat3FileConvertsIntoV7Workbook(string form)
+        {
+            bool k = form == "V7K";
+            string xlsx = TempFile("v7.xlsx"), temp = TempFile("t.xlsx");
+            var writer = k ? (ExcelWriters.Writer)new ExcelWriters.V7KFromVat3Writer(temp) : new ExcelWriters.V7MFromVat3Writer(temp);
+
+            string output = JpkToExcel(new XmlReaders.Vat3Reader(Vat3File("23.00", "1.234"), true), writer, xlsx);
+
+            Assert.Equal(Duplicates("FS/1", "FZ/1"), output);
+            using (var package = new ExcelPackage(new FileInfo(xlsx)))
+            {
+                var naglowek = Sheet(package, "Nagłówek");
+                Assert.Equal(new object[] { $"JPK_{form} (1)", "2024-02-01T10:00:00", "0", "System", "Firma", "1111111111" },
+                    new[] { "B6", "B4", "B10", k ? "B16" : "B15", "E13", "E19" }.Select(c => naglowek.Cells[c].Value));
+                Assert.All(Sheet(package, "Deklaracja").Cells["C3:D57"], c => Assert.Null(c.Value));
+                var sprzedaz = Sheet(package, "Sprzedaż");
+                Assert.Equal(new object[] { null, "1", null, "2222222220", "Odbiorca 1", "FS/1", "2024-03-01", 100.0, 23.0 }, new[] { "A6", "B6", "C6", "D6", "E6", "F6", "G6", "AT6", "AU6" }.Select(c => sprzedaz.Cells[c].Value));
+                Assert.Contains(":K_20'", (string)sprzedaz.Cells["A7"].Value);
+                var zakup = Sheet(package, "Zakup");
+                Assert.Equal(new object[] { "2", "3333333333", "FZ/1", "2024-03-10", 200.0, 46.0, 4.0 }, new[] { "B7", "D7", "F7", "G7", "N7", "O7", "S7" }.Select(c => zakup.Cells[c].Value));
+            }
+        }
     }
 }
