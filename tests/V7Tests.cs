@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Xml.Linq;
 using JPK.Excel.Writers.Validators;
 using JPK.Helpers;
@@ -16,13 +15,16 @@ using XmlWriters = JPK.Xml.Writers;
 
 namespace JPK.Tests
 {
-    /// <summary>JPK_V7M and JPK_V7K (the same layout; V7K adds the quarter) and the V7M debug form.</summary>
+    /// <summary>
+    /// JPK_V7M and JPK_V7K (the same layout; V7K adds the quarter), the V7M debug form and the
+    /// V7M/V7K ⇄ VAT-3 conversions.
+    /// </summary>
     public class V7Tests : JpkTest
     {
-        internal static readonly XNamespace Ns = "http://crd.gov.pl/wzor/2020/05/08/9393/";
+        private static readonly XNamespace Ns = "http://crd.gov.pl/wzor/2020/05/08/9393/";
 
         /// <summary>A V7M/V7K file; the rows are built with Sprzedaz and Zakup.</summary>
-        internal string JpkFile(string form, string sprzedaz, string zakup, string kod = "JPK_VAT", string urzad = "1471")
+        private string JpkFile(string form, string sprzedaz, string zakup, string kod = "JPK_VAT", string urzad = "1471")
         {
             bool k = form == "V7K";
             string path = TempFile(form + ".xml");
@@ -41,17 +43,17 @@ namespace JPK.Tests
             return path;
         }
 
-        internal static string Sprzedaz(string dowod, params string[] k16)
+        private static string Sprzedaz(string dowod, params string[] k16)
         {
             return string.Concat(k16.Select((k, i) => $"<SprzedazWiersz><LpSprzedazy>{i + 1}</LpSprzedazy><NrKontrahenta>222222222{i}</NrKontrahenta>" +
                 $"<NazwaKontrahenta>Odbiorca {i + 1}</NazwaKontrahenta><DowodSprzedazy>{dowod ?? "FS/" + (i + 1)}</DowodSprzedazy><DataWystawienia>2024-03-0{i + 1}</DataWystawienia>" +
                 $"<GTU_01>1</GTU_01><K_15>500.00</K_15><K_16>{k}</K_16></SprzedazWiersz>"));
         }
 
-        internal static string Zakup(params string[] dowody)
+        private static string Zakup(params string[] dowody)
         {
             return string.Concat(dowody.Select((d, i) => $"<ZakupWiersz><LpZakupu>{i + 1}</LpZakupu><NrDostawcy>3333333333</NrDostawcy><NazwaDostawcy>Dostawca</NazwaDostawcy>" +
-                $"<DowodZakupu>{d}</DowodZakupu><DataZakupu>2024-03-10</DataZakupu><K_42>200.00</K_42><K_43>46.00</K_43><K_46>4.00</K_46>{(i == 0 ? "<K_46_NETTO>20.00</K_46_NETTO>" : "")}</ZakupWiersz>"));
+                $"<DowodZakupu>{d}</DowodZakupu><DataZakupu>2024-03-10</DataZakupu><K_42>200.00</K_42><K_43>46.00</K_43><K_46>4.00</K_46></ZakupWiersz>"));
         }
 
         private static JpkType Type(string form) { return form == "V7K" ? JpkType.V7K : JpkType.V7M; }
@@ -65,7 +67,7 @@ namespace JPK.Tests
                 : m.Sprzedaz.Select(w => w.K_16).Concat(m.Zakup.Select(w => w.DowodZakupu));
         }
 
-        internal static string Duplicates(string sprzedaz, string zakup)
+        private static string Duplicates(string sprzedaz, string zakup)
         {
             return LanguageHelper.getName("walidacja_vat_duplikat_sprzedaz") + " \n" + sprzedaz + "\n" +
                 LanguageHelper.getName("walidacja_vat_duplikat_zakup") + " \n" + zakup + LanguageHelper.getName("walidacja_vat_duplikat_zakup_2") + "3333333333\n";
@@ -142,7 +144,7 @@ namespace JPK.Tests
             {
                 var naglowek = Sheet(package, "Nagłówek");
                 Assert.Equal(new object[] { "JPK_VAT", $"JPK_{form} (1)", "1-2E", "1" }, new[] { "B5", "B6", "B7", "B8" }.Select(c => naglowek.Cells[c].Value));
-                Assert.True(Helper.checkIfSchemaIsValid("JPK_VAT", "1", "1-2E"));
+                Assert.True(Helper.checkIfSchemaIsValid((string)naglowek.Cells["B5"].Value, (string)naglowek.Cells["B8"].Value, (string)naglowek.Cells["B7"].Value));
                 Assert.Equal("System", naglowek.Cells[form == "V7K" ? "B16" : "B15"].Value);
                 Assert.Equal("Firma Testowa Sp. z o.o.", naglowek.Cells["E13"].Value);
                 Assert.Equal("1111111111", naglowek.Cells["E19"].Value);
@@ -224,7 +226,8 @@ namespace JPK.Tests
                 Assert.Equal(1.234, sprzedaz.Cells["AQ7"].Value);
                 Assert.Equal(new object[] { 2.0, 115.0 }, new[] { "A2", "B2" }.Select(c => sprzedaz.Cells[c].Value));
                 var zakup = Sheet(package, "Zakup");
-                Assert.Equal(new object[] { "FZ/1", "2024-03-10", 200.0, 46.0, 4.0 }, new[] { "F7", "G7", "N7", "O7", "R7" }.Select(c => zakup.Cells[c].Value));
+                Assert.Equal(new object[] { null, "FZ/1", "2024-03-10", 200.0, 46.0, 4.0 }, new[] { "A7", "F7", "G7", "N7", "O7", "R7" }.Select(c => zakup.Cells[c].Value));
+                Assert.Null(zakup.Cells["A6"].Value);
                 Assert.Contains(":KodUrzedu'", (string)Sheet(package, "Walidacja").Cells["B2"].Value);
             }
         }
@@ -237,7 +240,9 @@ namespace JPK.Tests
         public void DebugJpkToExcelShowsNetAmountsAndSchemaErrors()
         {
             string xlsx = TempFile("debug.xlsx");
-            string jpk = JpkFile("V7M", Sprzedaz("FS/1", "1.234", "115.00"), Zakup("FZ/1", "FZ/1"), "JPK_VAT_DEBUG");
+            string rows = Zakup("FZ/1", "FZ/1");
+            rows = rows.Insert(rows.IndexOf("</K_46>") + 7, "<K_46_NETTO>20.00</K_46_NETTO>");
+            string jpk = JpkFile("V7M", Sprzedaz("FS/1", "1.234", "115.00"), rows, "JPK_VAT_DEBUG");
 
             string output = JpkToExcel(new XmlReaders.Debug.V7MReader(jpk, true), new ExcelWriters.Debug.V7MWriter(TempFile("t.xlsx")), xlsx);
 
