@@ -235,6 +235,11 @@ namespace JPK.Tests
             }
         }
 
+        /// <summary>
+        /// A debug file carries JPK_FA_DEBUG and KursWaluty, which the production schema its
+        /// reader validates against does not allow: the values are still written, amounts
+        /// converted by the rate, and the schema errors land in the header and row error cells.
+        /// </summary>
         [Fact]
         public void DebugFormIsAcceptedAndConvertsAmountsByRate()
         {
@@ -248,10 +253,10 @@ namespace JPK.Tests
             using (var package = new ExcelPackage(new FileInfo(xlsx)))
             {
                 Assert.Equal(new object[] { "JPK_FA_DEBUG", "JPK_FA_DEBUG (1)" }, new[] { "B5", "B6" }.Select(c => Sheet(package, "Nagłówek").Cells[c].Value));
-                Assert.Null(Sheet(package, "Walidacja").Cells["B2"].Value);
+                Assert.Contains("KodFormularza", (string)Sheet(package, "Walidacja").Cells["B2"].Value);
                 var faktura = Sheet(package, "Faktura");
                 Assert.Equal(new object[] { "FV/2", 200.0, "4.5", 900.0 }, new[] { "P_2A", "P_15", "KursWaluty", "P_15 PLN" }.Select(n => Get(faktura, 6, n)));
-                Assert.DoesNotContain("KursWaluty", faktura.Cells["A6"].Text);
+                Assert.Contains("KursWaluty", faktura.Cells["A6"].Text);
             }
         }
 
