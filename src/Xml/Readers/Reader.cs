@@ -32,10 +32,18 @@ namespace JPK.Xml.Readers
 
         private void ValidationEventHandler(object sender, ValidationEventArgs e)
         {
+            AddMessage(e, ref validationErrorMessage, ref validationWarningMessage);
+        }
+
+        /// <summary>
+        /// Appends the schema error or warning, one message a line.
+        /// </summary>
+        internal static void AddMessage(ValidationEventArgs e, ref string errors, ref string warnings)
+        {
             if (e.Severity == XmlSeverityType.Error)
-                validationErrorMessage += (string.IsNullOrEmpty(validationErrorMessage) ? "" : "\n") + e.Message;
+                errors += (string.IsNullOrEmpty(errors) ? "" : "\n") + e.Message;
             else
-                validationWarningMessage += (string.IsNullOrEmpty(validationWarningMessage) ? "" : "\n") + e.Message;
+                warnings += (string.IsNullOrEmpty(warnings) ? "" : "\n") + e.Message;
         }
 
         /// <summary>

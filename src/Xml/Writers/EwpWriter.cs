@@ -25,51 +25,7 @@ namespace JPK.Xml.Writers
                 writer.WriteStartDocument();
                 writer.WriteStartElement("JPK", "http://jpk.mf.gov.pl/wzor/2016/03/09/03096/");
 
-                #region Naglowek
-                writer.WriteStartElement("Naglowek");
-
-                writer.WriteStartElement("KodFormularza");
-                writer.WriteAttributeString("kodSystemowy", model.Naglowek.KodFormularza.KodSystemowy);
-                writer.WriteAttributeString("wersjaSchemy", model.Naglowek.KodFormularza.WersjaSchemy);
-                writer.WriteValue(model.Naglowek.KodFormularza.Value);
-                writer.WriteEndElement();
-
-                writer.WriteElementString("WariantFormularza", model.Naglowek.WariantFormularza);
-                writer.WriteElementString("CelZlozenia", model.Naglowek.CelZlozenia);
-                writer.WriteElementString("DataWytworzeniaJPK", model.Naglowek.DataWytworzeniaJPK);
-                writer.WriteElementString("DataOd", model.Naglowek.DataOd);
-                writer.WriteElementString("DataDo", model.Naglowek.DataDo);
-                writer.WriteElementString("DomyslnyKodWaluty", model.Naglowek.DomyslnyKodWaluty);
-                writer.WriteElementString("KodUrzedu", model.Naglowek.KodUrzedu);
-
-                writer.WriteEndElement();
-                #endregion
-                #region Podmiot1
-                // REGON, Ulica and NrLokalu are optional in the workbook, so they are written only
-                // when given.
-                writer.WriteStartElement("Podmiot1");
-
-                writer.WriteStartElement("IdentyfikatorPodmiotu");
-                writer.WriteElementString("NIP", "http://crd.gov.pl/xml/schematy/dziedzinowe/mf/2016/01/25/eD/DefinicjeTypy/", model.Podmiot.NIP);
-                writer.WriteElementString("PelnaNazwa", "http://crd.gov.pl/xml/schematy/dziedzinowe/mf/2016/01/25/eD/DefinicjeTypy/", model.Podmiot.PelnaNazwa);
-                XmlForest(writer, "REGON", model.Podmiot.REGON, "http://crd.gov.pl/xml/schematy/dziedzinowe/mf/2016/01/25/eD/DefinicjeTypy/");
-                writer.WriteEndElement();
-
-                writer.WriteStartElement("AdresPodmiotu");
-                writer.WriteElementString("KodKraju", "http://crd.gov.pl/xml/schematy/dziedzinowe/mf/2016/01/25/eD/DefinicjeTypy/", model.Podmiot.KodKraju);
-                writer.WriteElementString("Wojewodztwo", "http://crd.gov.pl/xml/schematy/dziedzinowe/mf/2016/01/25/eD/DefinicjeTypy/", model.Podmiot.Wojewodztwo);
-                writer.WriteElementString("Powiat", "http://crd.gov.pl/xml/schematy/dziedzinowe/mf/2016/01/25/eD/DefinicjeTypy/", model.Podmiot.Powiat);
-                writer.WriteElementString("Gmina", "http://crd.gov.pl/xml/schematy/dziedzinowe/mf/2016/01/25/eD/DefinicjeTypy/", model.Podmiot.Gmina);
-                XmlForest(writer, "Ulica", model.Podmiot.Ulica, "http://crd.gov.pl/xml/schematy/dziedzinowe/mf/2016/01/25/eD/DefinicjeTypy/");
-                writer.WriteElementString("NrDomu", "http://crd.gov.pl/xml/schematy/dziedzinowe/mf/2016/01/25/eD/DefinicjeTypy/", model.Podmiot.NrDomu);
-                XmlForest(writer, "NrLokalu", model.Podmiot.NrLokalu, "http://crd.gov.pl/xml/schematy/dziedzinowe/mf/2016/01/25/eD/DefinicjeTypy/");
-                writer.WriteElementString("Miejscowosc", "http://crd.gov.pl/xml/schematy/dziedzinowe/mf/2016/01/25/eD/DefinicjeTypy/", model.Podmiot.Miejscowosc);
-                writer.WriteElementString("KodPocztowy", "http://crd.gov.pl/xml/schematy/dziedzinowe/mf/2016/01/25/eD/DefinicjeTypy/", model.Podmiot.KodPocztowy);
-                writer.WriteElementString("Poczta", "http://crd.gov.pl/xml/schematy/dziedzinowe/mf/2016/01/25/eD/DefinicjeTypy/", model.Podmiot.Poczta);
-                writer.WriteEndElement();
-
-                writer.WriteEndElement();
-                #endregion
+                WriteNaglowekPodmiot(writer, model);
                 #region EWPWiersz
                 // K_12 is the only optional column; the Excel reader leaves it empty when not given.
                 foreach (EwpWiersz item in model.EwpWiersz)

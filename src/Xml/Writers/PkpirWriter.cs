@@ -18,58 +18,14 @@ namespace JPK.Xml.Writers
 
         protected override void Write()
         {
-            XmlWriterSettings settings = new XmlWriterSettings();
             settings.Indent = true;
-            string etd = "http://crd.gov.pl/xml/schematy/dziedzinowe/mf/2016/01/25/eD/DefinicjeTypy/";
 
             using (XmlWriter writer = XmlWriter.Create(xmlTempPath, settings))
             {
                 writer.WriteStartDocument();
                 writer.WriteStartElement("JPK", "http://jpk.mf.gov.pl/wzor/2016/10/26/10263/");
 
-                #region Naglowek
-                writer.WriteStartElement("Naglowek");
-
-                writer.WriteStartElement("KodFormularza");
-                writer.WriteAttributeString("kodSystemowy", model.Naglowek.KodFormularza.KodSystemowy);
-                writer.WriteAttributeString("wersjaSchemy", model.Naglowek.KodFormularza.WersjaSchemy);
-                writer.WriteValue(model.Naglowek.KodFormularza.Value);
-                writer.WriteEndElement();
-
-                writer.WriteElementString("WariantFormularza", model.Naglowek.WariantFormularza);
-                writer.WriteElementString("CelZlozenia", model.Naglowek.CelZlozenia);
-                writer.WriteElementString("DataWytworzeniaJPK", model.Naglowek.DataWytworzeniaJPK);
-                writer.WriteElementString("DataOd", model.Naglowek.DataOd);
-                writer.WriteElementString("DataDo", model.Naglowek.DataDo);
-                writer.WriteElementString("DomyslnyKodWaluty", model.Naglowek.DomyslnyKodWaluty);
-                writer.WriteElementString("KodUrzedu", model.Naglowek.KodUrzedu);
-
-                writer.WriteEndElement();
-                #endregion
-                #region Podmiot1
-                writer.WriteStartElement("Podmiot1");
-
-                writer.WriteStartElement("IdentyfikatorPodmiotu");
-                writer.WriteElementString("NIP", etd, model.Podmiot.NIP);
-                writer.WriteElementString("PelnaNazwa", etd, model.Podmiot.PelnaNazwa);
-                XmlForest(writer, "REGON", model.Podmiot.REGON, etd);
-                writer.WriteEndElement();
-
-                writer.WriteStartElement("AdresPodmiotu");
-                writer.WriteElementString("KodKraju", etd, model.Podmiot.KodKraju);
-                writer.WriteElementString("Wojewodztwo", etd, model.Podmiot.Wojewodztwo);
-                writer.WriteElementString("Powiat", etd, model.Podmiot.Powiat);
-                writer.WriteElementString("Gmina", etd, model.Podmiot.Gmina);
-                XmlForest(writer, "Ulica", model.Podmiot.Ulica, etd);
-                writer.WriteElementString("NrDomu", etd, model.Podmiot.NrDomu);
-                XmlForest(writer, "NrLokalu", model.Podmiot.NrLokalu, etd);
-                writer.WriteElementString("Miejscowosc", etd, model.Podmiot.Miejscowosc);
-                writer.WriteElementString("KodPocztowy", etd, model.Podmiot.KodPocztowy);
-                writer.WriteElementString("Poczta", etd, model.Podmiot.Poczta);
-                writer.WriteEndElement();
-
-                writer.WriteEndElement();
-                #endregion
+                WriteNaglowekPodmiot(writer, model);
                 #region PKPIRInfo
                 writer.WriteStartElement("PKPIRInfo");
                 writer.WriteElementString("P_1", model.PkpirInfo.P_1);

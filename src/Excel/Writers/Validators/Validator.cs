@@ -52,10 +52,7 @@ namespace JPK.Excel.Writers.Validators
 
         private void ValidationEventHandler(object sender, ValidationEventArgs e)
         {
-            if (e.Severity == XmlSeverityType.Error)
-                validationErrorMessage += (string.IsNullOrEmpty(validationErrorMessage) ? "" : "\n") + e.Message;
-            else
-                validationWarningMessage += (string.IsNullOrEmpty(validationWarningMessage) ? "" : "\n") + e.Message;
+            Xml.Readers.Reader.AddMessage(e, ref validationErrorMessage, ref validationWarningMessage);
         }
     }
 }
