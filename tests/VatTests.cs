@@ -242,7 +242,7 @@ namespace JPK.Tests
 
             using (var package = new ExcelPackage(new FileInfo(xlsx)))
             {
-                Assert.Equal(new object[] { "JPK_VAT_DEBUG", "1111111111" }, new[] { "B5", "E6" }.Select(c => Sheet(package, "Nagłówek").Cells[c].Value));
+                Assert.Equal(new object[] { "JPK_VAT_DEBUG", $"JPK_VAT ({v})", "1111111111" }, new[] { "B5", "B6", "E6" }.Select(c => Sheet(package, "Nagłówek").Cells[c].Value));
                 Assert.Contains("KodFormularza", (string)Sheet(package, "Walidacja").Cells["B2"].Value);
                 var s = Sheet(package, "Sprzedaż");
                 Assert.Equal(new object[] { "1", "FV/23.00", "A", 100.0, 23.0 }, Cells(s, 5, 2, 5 + o, 6 + o, 18 + o, 19 + o));

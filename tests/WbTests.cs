@@ -82,9 +82,12 @@ namespace JPK.Tests
             }
         }
 
-        [Fact]
-        public void ExcelToJpkWritesValidFile()
+        [Theory]
+        [InlineData("pl-PL")]
+        [InlineData("en-GB")] // the culture that SetLanguage sets for English
+        public void ExcelToJpkWritesValidFile(string culture)
         {
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo(culture);
             string xlsx = FilledWorkbook("PL61109010140000071219812874", 50.5, -20.25);
             string xml = TempFile("wb.xml");
 

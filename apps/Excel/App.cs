@@ -8,10 +8,16 @@ namespace GaldeVo.Excel
 {
     /// <summary>
     /// Start of GaldeVo Excel: opens the export window, with the culture and the crash report of
-    /// GaldeVo Creator's start.
+    /// GaldeVo Creator's start, and registers its crash-report client as that start does.
     /// </summary>
     public class App : Application
     {
+        public App()
+        {
+            CrashHandler.WebServiceConfig.RegisterDefault("https://crashreports.example/crashes/report",
+                    "CRASH_REPORT_APP_ID_PLACEHOLDER", "GaldeVo", JPK.AppConfig.version + (JPK.AppConfig.Client.IsDemo ? " (Demo)" : ""), "GaldeVo Excel");
+        }
+
         private static void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs args)
         {
             Exception e = (Exception)args.ExceptionObject;

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace JPK.Helpers
 {
@@ -15,10 +16,9 @@ namespace JPK.Helpers
 
             try
             {
-                // Dots are swapped for commas before parsing with the current culture, so "12.5"
-                // reads as 12,5 only where comma is the decimal separator; where it is not, the
-                // result differs.
-                return double.Parse(value.Replace(".", ",").ToString());
+                // Dots are swapped for the current culture's decimal separator before parsing, so
+                // "12.5" reads as 12.5 in every culture.
+                return double.Parse(value.Replace(".", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator).ToString());
             }
             catch { }
 
@@ -34,7 +34,7 @@ namespace JPK.Helpers
             {
                 // Same rule as the string overload, applied to the value's ToString text, so a
                 // boxed double is formatted and then parsed again in the current culture.
-                return double.Parse(value.ToString().Replace(".", ",").ToString());
+                return double.Parse(value.ToString().Replace(".", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator).ToString());
             }
             catch { }
 

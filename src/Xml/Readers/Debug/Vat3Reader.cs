@@ -66,10 +66,11 @@ namespace JPK.Xml.Readers.Debug
                             switch (this.reader.LocalName)
                             {
                                 case "KodFormularza":
-                                    // The attribute is read before ReadString, because ReadString
+                                    // The attributes are read before ReadString, because ReadString
                                     // moves the reader off the element, and GetAttribute would
-                                    // then no longer see its attributes. A missing attribute
+                                    // then no longer see them. A missing attribute
                                     // yields null.
+                                    vat.Naglowek.KodFormularza.KodSystemowy = this.reader.GetAttribute("kodSystemowy");
                                     vat.Naglowek.KodFormularza.WersjaSchemy = this.reader.GetAttribute("wersjaSchemy");
                                     // ReadString returns the element's text and leaves the reader
                                     // at its end tag. The continue then calls Read to advance to
