@@ -240,9 +240,12 @@ namespace JPK.Tests
         /// reader validates against does not allow: the values are still written, amounts
         /// converted by the rate, and the schema errors land in the header and row error cells.
         /// </summary>
-        [Fact]
-        public void DebugFormIsAcceptedAndConvertsAmountsByRate()
+        [Theory]
+        [InlineData("pl-PL")]
+        [InlineData("en-GB")] // the culture that SetLanguage sets for English
+        public void DebugFormIsAcceptedAndConvertsAmountsByRate(string culture)
         {
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo(culture);
             Assert.True(Helper.checkIfSchemaIsValid("JPK_FA_DEBUG", "1", "1-0"));
             string xml = Xml(1, "100.00", "200.00");
             File.WriteAllText(xml, File.ReadAllText(xml).Replace("JPK_FA", "JPK_FA_DEBUG").Replace("</Faktura>", "<KursWaluty>4.5</KursWaluty></Faktura>"));

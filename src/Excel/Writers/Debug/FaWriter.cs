@@ -5,6 +5,7 @@ using JPK.Models.Debug.FA;
 using JPK.TypeConverter;
 using OfficeOpenXml;
 using System;
+using System.Globalization;
 using System.Windows;
 
 namespace JPK.Excel.Writers.Debug
@@ -279,10 +280,9 @@ namespace JPK.Excel.Writers.Debug
             {
                 try
                 {
-                    // Dots are replaced by commas before parsing, so the rate is read with the
-                    // current culture's number format. Where that culture uses a dot as the
-                    // decimal separator, the result differs from a plain decimal reading.
-                    double b = double.Parse(B.Replace(".", ","));
+                    // Dots are swapped for the current culture's decimal separator before parsing,
+                    // so "4.25" reads as 4.25 in every culture.
+                    double b = double.Parse(B.Replace(".", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator));
                     // At a rate of exactly 1 the source amount string is returned unchanged, so
                     // the cell holds text rather than a number.
                     if (b == 1)
@@ -294,7 +294,7 @@ namespace JPK.Excel.Writers.Debug
                         // Only a parseable rate other than 1 reaches here: the amount is
                         // multiplied by it, so "100.50" at rate "4.25" gives 427.125. A product of
                         // exactly 0 is not returned, and the cell is left as an empty string.
-                        b = double.Parse(A.Replace(".", ",")) * b;
+                        b = double.Parse(A.Replace(".", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator)) * b;
                         if (b != 0)
                             return b;
                     }
