@@ -5,7 +5,6 @@ using JPK.Models.Debug.FA;
 using JPK.TypeConverter;
 using OfficeOpenXml;
 using System;
-using System.Globalization;
 using System.Windows;
 
 namespace JPK.Excel.Writers.Debug
@@ -280,9 +279,9 @@ namespace JPK.Excel.Writers.Debug
             {
                 try
                 {
-                    // Dots are swapped for the current culture's decimal separator before parsing,
-                    // so "4.25" reads as 4.25 in every culture.
-                    double b = double.Parse(B.Replace(".", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator));
+                    // Read as Converters.ToDouble reads numbers, so "4.25" is 4.25 in every
+                    // culture; an unparseable value reads as 0, which leaves the cell empty.
+                    double b = B.ToDouble();
                     // At a rate of exactly 1 the source amount string is returned unchanged, so
                     // the cell holds text rather than a number.
                     if (b == 1)
@@ -294,7 +293,7 @@ namespace JPK.Excel.Writers.Debug
                         // Only a parseable rate other than 1 reaches here: the amount is
                         // multiplied by it, so "100.50" at rate "4.25" gives 427.125. A product of
                         // exactly 0 is not returned, and the cell is left as an empty string.
-                        b = double.Parse(A.Replace(".", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator)) * b;
+                        b = A.ToDouble() * b;
                         if (b != 0)
                             return b;
                     }
