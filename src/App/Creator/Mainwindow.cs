@@ -1105,7 +1105,7 @@ namespace JPK.App.Creator
             Properties.Settings.Default.Save();
         }
         /// <summary>
-        /// A file counts as locked if it cannot be opened for exclusive read-write access. Any
+        /// A file counts as locked if it cannot be opened for exclusive read access. Any
         /// IOException, including a missing file, yields true. Other exceptions, such as denied
         /// access, propagate.
         /// </summary>
@@ -1117,7 +1117,7 @@ namespace JPK.App.Creator
             {
                 // FileShare.None fails while another program, typically Excel, holds the file
                 // open.
-                stream = file.Open(FileMode.Open, FileAccess.ReadWrite, FileShare.None);
+                stream = file.Open(FileMode.Open, FileAccess.Read, FileShare.None);
             }
             catch (IOException)
             {
