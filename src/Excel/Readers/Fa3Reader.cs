@@ -405,10 +405,10 @@ namespace JPK.Excel.Readers
                     // A row continues the previous order only when its P_2AZ matches the last
                     // order's and its order-value cell is empty; the row is then added as another
                     // line of that order and its value is not summed. A repeated number with a
-                    // value starts a new order, so duplicates are kept as separate orders. rows[i,
-                    // 0] must not be null here, since ToString is called on it whenever an order
-                    // already exists.
-                    if (model.Zamowienie.Count() > 0 && model.Zamowienie[model.Zamowienie.Count() - 1].P_2AZ == rows[i, 0].ToString() && rows[i, 1] == null)
+                    // value starts a new order, so duplicates are kept as separate orders. A row
+                    // with an empty rows[i, 0] always starts a new order, where the missing
+                    // P_2AZ is reported.
+                    if (model.Zamowienie.Count() > 0 && rows[i, 0] != null && model.Zamowienie[model.Zamowienie.Count() - 1].P_2AZ == rows[i, 0].ToString() && rows[i, 1] == null)
                     {
                         ZamowienieItem lastModel = model.Zamowienie[model.Zamowienie.Count() - 1];
                         string err2 = "";
