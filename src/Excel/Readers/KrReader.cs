@@ -203,8 +203,8 @@ namespace JPK.Excel.Readers
 					SetErrorColumn(ws, model.Naglowek, report, i, localError);
 					model.Zois.Add(zoisItem);
 				}
-				// The target range ends one row past the data, one row more than report holds.
-				ws.SetRangeValue("A5:A" + (lineNo + 1), report);
+				// The target range ends at the last data row, matching the rows report holds.
+				ws.SetRangeValue("A5:A" + lineNo, report);
 				ws.RangeWrape("A5:A" + lineNo);
 			}
 
