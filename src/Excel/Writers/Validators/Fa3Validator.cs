@@ -177,6 +177,9 @@ namespace JPK.Excel.Writers.Validators
                     if (AppConfig.Client.IsDemo == false || model.FakturaWiersz.Count < AppConfig.DemoLinesNo)
                     {
                         bool isNotEmpty = false;
+                        string orderError = "";
+                        validationErrorMessage = "";
+                        validationWarningMessage = "";
                         while (reader.Read())
                         {
                             // A new item is created on every read. Only the instance present at an
@@ -208,9 +211,10 @@ namespace JPK.Excel.Writers.Validators
                             }
                             if (reader.LocalName.Equals("Zamowienie") && reader.NodeType == System.Xml.XmlNodeType.EndElement)
                             {
-                                if (!String.IsNullOrEmpty(validationErrorMessage))
+                                if (!String.IsNullOrEmpty(validationErrorMessage) || !String.IsNullOrEmpty(orderError))
                                 {
-                                    item.Error = validationErrorMessage;
+                                    ZamowienieItem target = isNotEmpty ? model.Zamowienie.Last() : item;
+                                    target.Error += orderError + validationErrorMessage;
                                     result = false;
                                     validationErrorMessage = "";
                                 }
@@ -226,8 +230,12 @@ namespace JPK.Excel.Writers.Validators
                             else
                             {
                                 // Each node that is not the order end tag clears the messages.
-                                // This includes the node just after an order row, so only errors
-                                // raised while that row's own nodes were read are kept.
+                                // Errors raised outside an order row are kept for the order first.
+                                if (!String.IsNullOrEmpty(validationErrorMessage))
+                                {
+                                    orderError += validationErrorMessage;
+                                    result = false;
+                                }
                                 validationErrorMessage = "";
                                 validationWarningMessage = "";
                             }
