@@ -60,7 +60,7 @@ namespace GaldeVo
 				MainWindow window = new MainWindow();
                 // Włączam main window
 				window.Show();
-                window.DataContext = new MainWindow();
+                window.DataContext = window;
             }
             catch (Exception)
             {
