@@ -302,6 +302,23 @@ namespace JPK.Tests
                 Assert.Contains("WartoscZamowien", (string)walidacja.Cells["B8"].Value);
                 Assert.Null(walidacja.Cells["B7"].Value);
             }
+
+            // an order row without its number: the reader stops and marks the row
+            Edit(xlsx, p => Put(Sheet(p, "Zamowienia"), 6, "P_2AZ", null));
+            Assert.False(ExcelToJpk(3, xlsx, TempFile("fa3b.xml")));
+            using (var package = new ExcelPackage(new FileInfo(xlsx)))
+                Assert.Contains("P_2AZ", (string)Sheet(package, "Zamowienia").Cells["A6"].Value);
+
+            // an order number longer than the schema allows: the validator stops and marks the order
+            Edit(xlsx, p =>
+            {
+                Put(Sheet(p, "Zamowienia"), 5, "P_2AZ", new string('Z', 300));
+                Put(Sheet(p, "Zamowienia"), 6, "P_2AZ", "ZAM/2", "WartoscZamowienia", 23.0);
+            });
+            Assert.False(ExcelToJpk(3, xlsx, TempFile("fa3c.xml")));
+            Assert.False(File.Exists(TempFile("fa3c.xml")));
+            using (var package = new ExcelPackage(new FileInfo(xlsx)))
+                Assert.Contains("P_2AZ", (string)Sheet(package, "Zamowienia").Cells["A5"].Value);
         }
 
         [Theory]

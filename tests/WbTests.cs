@@ -88,7 +88,7 @@ namespace JPK.Tests
         public void ExcelToJpkWritesValidFile(string culture)
         {
             System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo(culture);
-            string xlsx = FilledWorkbook("PL61109010140000071219812874", 50.5, -20.25);
+            string xlsx = FilledWorkbook("PL61109010140000071219812874", "50,5", -20.25); // the first as text with a decimal comma
             string xml = TempFile("wb.xml");
 
             Assert.True(ExcelToJpk(xlsx, xml));
