@@ -224,9 +224,8 @@ namespace JPK.App.Excel
                 Filter = LanguageHelper.getName(Name, "plik_skoroszyt"),
                 FileName = GetDefaultXmlName()
             };
-            object obj = saveFileDialog.ShowDialog();
             string excelFilename = "";
-            if (!(obj is bool flag && flag))
+            if (saveFileDialog.ShowDialog() != true)
             {
                 Mouse.OverrideCursor = Cursors.Arrow;
                 return;
@@ -312,7 +311,7 @@ namespace JPK.App.Excel
                 MessageBox.Show(LanguageHelper.getName(Name, "msg_nieobslugiwany_1") + jpkType + LanguageHelper.getName(Name, "msg_nieobslugiwany_2") + principalVer, LanguageHelper.getName(Name, "msg_bledny_plik"));
                 return;
             }
-            bool flag1 = true;
+            bool supported = true;
             Writer writer = null;
             Reader rdr = null;
             try
@@ -382,7 +381,7 @@ namespace JPK.App.Excel
                         writer = new WbWriter(tempFn);
                         rdr = new WbReader(this.jpkFilePath_TextBox.Text, true);
                         break;
-                    // A JPK_FA variant other than 1, 2 or 3 leaves writer and rdr null while flag1
+                    // A JPK_FA variant other than 1, 2 or 3 leaves writer and rdr null while supported
                     // stays true.
                     case "JPK_FA":
                         if (principalVariant == "1")
@@ -422,11 +421,11 @@ namespace JPK.App.Excel
                         break;
                     // Any other type turns off conversion and shows the last errorMsg.
                     default:
-                        flag1 = false;
+                        supported = false;
                         MessageBox.Show(errorMsg);
                         break;
                 }
-                if (flag1)
+                if (supported)
                 {
                     // The file is read in chunks of AppConfig.BufferSize; each model is written
                     // and then disposed, and reading stops when a model reports LoadFinished.
