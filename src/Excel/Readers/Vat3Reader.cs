@@ -114,39 +114,39 @@ namespace JPK.Excel.Readers
         {
             var ws = getWorkSheet(excelWorkBook, 1, "Nagłówek");
             ws.Protection.IsProtected = false;
-            string text = "";
+            string errors = "";
 
-            model.Naglowek.KodFormularza.Value = JpkString.ToString(ws.GetRange("B5"), "Kod Formularza", true, ref text);
-            model.Naglowek.KodFormularza.KodSystemowy = JpkString.ToString(ws.GetRange("B6"), "Kod Systemowy", true, ref text);
-            model.Naglowek.KodFormularza.WersjaSchemy = JpkString.ToString(ws.GetRange("B7"), "Wersja Schemy", true, ref text);
-            model.Naglowek.WariantFormularza = JpkString.ToString(ws.GetRange("B8"), "Wariant Formularza", true, ref text);
-            model.Naglowek.CelZlozenia = JpkString.ToString(ws.GetRange("B10"), "Cel Zlozenia", true, ref text);
+            model.Naglowek.KodFormularza.Value = JpkString.ToString(ws.GetRange("B5"), "Kod Formularza", true, ref errors);
+            model.Naglowek.KodFormularza.KodSystemowy = JpkString.ToString(ws.GetRange("B6"), "Kod Systemowy", true, ref errors);
+            model.Naglowek.KodFormularza.WersjaSchemy = JpkString.ToString(ws.GetRange("B7"), "Wersja Schemy", true, ref errors);
+            model.Naglowek.WariantFormularza = JpkString.ToString(ws.GetRange("B8"), "Wariant Formularza", true, ref errors);
+            model.Naglowek.CelZlozenia = JpkString.ToString(ws.GetRange("B10"), "Cel Zlozenia", true, ref errors);
             // The generation time is taken at read time. It is also written back to B4, so the
             // sheet shows the value placed in the model.
             model.Naglowek.DataWytworzeniaJPK = JpkDate.ToString(DateTime.Now);
             ws.SetRangeValue("B4", model.Naglowek.DataWytworzeniaJPK);
 
-            model.Naglowek.DataOd = JpkDate.ToString(ws.GetRange("B12"), "Data Od", true, ref text);
-            model.Naglowek.DataDo = JpkDate.ToString(ws.GetRange("B13"), "Data Do", true, ref text);
-            model.Naglowek.NazwaSystemu = JpkString.ToString(ws.GetRange("B15"), "NazwaSystemu", true, ref text);
+            model.Naglowek.DataOd = JpkDate.ToString(ws.GetRange("B12"), "Data Od", true, ref errors);
+            model.Naglowek.DataDo = JpkDate.ToString(ws.GetRange("B13"), "Data Do", true, ref errors);
+            model.Naglowek.NazwaSystemu = JpkString.ToString(ws.GetRange("B15"), "NazwaSystemu", true, ref errors);
 
-            // The header errors are stored, then text is reset so that taxpayer errors are
+            // The header errors are stored, then errors are reset so that taxpayer errors are
             // collected apart from them. Both sets still mark Naglowek.HasError.
-            if (text != "")
+            if (errors != "")
             {
-                model.Naglowek.Error = text;
+                model.Naglowek.Error = errors;
                 model.Naglowek.HasError = true;
-                text = "";
+                errors = "";
             }
 
-            model.Podmiot.PelnaNazwa = JpkString.ToString(ws.GetRange("E5"), "Pelna Nazwa", true, ref text);
-            model.Podmiot.NIP = JpkString.ToString(ws.GetRange("E6"), "NIP", true, ref text);
+            model.Podmiot.PelnaNazwa = JpkString.ToString(ws.GetRange("E5"), "Pelna Nazwa", true, ref errors);
+            model.Podmiot.NIP = JpkString.ToString(ws.GetRange("E6"), "NIP", true, ref errors);
             // Email is the only optional taxpayer field.
-            model.Podmiot.Email = JpkString.ToString(ws.GetRange("E7"), "Email", false, ref text);
+            model.Podmiot.Email = JpkString.ToString(ws.GetRange("E7"), "Email", false, ref errors);
 
-            if (text != "")
+            if (errors != "")
             {
-                model.Podmiot.Error = text;
+                model.Podmiot.Error = errors;
                 model.Naglowek.HasError = true;
             }
             CloseWorkSheet(ws);
@@ -161,7 +161,7 @@ namespace JPK.Excel.Readers
 
         private void getSprzedaz()
         {
-            string text = "";
+            string errors = "";
             ExcelWorksheet ws = getWorkSheet(excelWorkBook, 2, "Sprzedaż");
             ws.Protection.IsProtected = false;
             int end = getLastRowId(ws);
@@ -188,58 +188,58 @@ namespace JPK.Excel.Readers
                 double K16 = 0;
                 // Columns C through AL give 36 columns, indexed 0 to 35 below. Row i of the array
                 // is sheet row i + 5.
-                object[,] o = ws.GetRange("C5:AL" + end) as object[,];
-                object[,] error = new object[o.GetLength(0), 2];
-                for (int i = 0; i < o.GetLength(0); i++)
+                object[,] rows = ws.GetRange("C5:AL" + end) as object[,];
+                object[,] error = new object[rows.GetLength(0), 2];
+                for (int i = 0; i < rows.GetLength(0); i++)
                 {
-                    string text1 = "";
+                    string rowErrors = "";
                     var w = new SprzedazItem();
                     // The sequence number follows the array position, so skipped or blank sheet
                     // rows still use up a number.
                     w.LpSprzedazy = (i + 1).ToString();
-                    w.NrKontrahenta = JpkString.ToString(o[i, 0], "Nr Kontrahenta", true, ref text1);
-                    w.NazwaKontrahenta = JpkString.ToString(o[i, 1], "Nazwa Kontrahenta", true, ref text1);
-                    w.AdresKontrahenta = JpkString.ToString(o[i, 2], "Adres Kontrahenta", true, ref text1);
-                    w.DowodSprzedazy = JpkString.ToString(o[i, 3], "Dowod Sprzedazy", true, ref text1);
-                    w.DataWystawienia = JpkDate.ToString(o[i, 4], "Data Wystawienia", true, ref text1);
-                    w.DataSprzedazy = JpkDate.ToString(o[i, 5], "Data Sprzedazy", false, ref text1);
+                    w.NrKontrahenta = JpkString.ToString(rows[i, 0], "Nr Kontrahenta", true, ref rowErrors);
+                    w.NazwaKontrahenta = JpkString.ToString(rows[i, 1], "Nazwa Kontrahenta", true, ref rowErrors);
+                    w.AdresKontrahenta = JpkString.ToString(rows[i, 2], "Adres Kontrahenta", true, ref rowErrors);
+                    w.DowodSprzedazy = JpkString.ToString(rows[i, 3], "Dowod Sprzedazy", true, ref rowErrors);
+                    w.DataWystawienia = JpkDate.ToString(rows[i, 4], "Data Wystawienia", true, ref rowErrors);
+                    w.DataSprzedazy = JpkDate.ToString(rows[i, 5], "Data Sprzedazy", false, ref rowErrors);
 
-                    w.K_10 = JpkKwota.ToString(o[i, 6], "K_10", false, ref text1);
-                    w.K_11 = JpkKwota.ToString(o[i, 7], "K_11", false, ref text1);
-                    w.K_12 = JpkKwota.ToString(o[i, 8], "K_12", false, ref text1);
-                    w.K_13 = JpkKwota.ToString(o[i, 9], "K_13", false, ref text1);
-                    w.K_14 = JpkKwota.ToString(o[i, 10], "K_14", false, ref text1);
+                    w.K_10 = JpkKwota.ToString(rows[i, 6], "K_10", false, ref rowErrors);
+                    w.K_11 = JpkKwota.ToString(rows[i, 7], "K_11", false, ref rowErrors);
+                    w.K_12 = JpkKwota.ToString(rows[i, 8], "K_12", false, ref rowErrors);
+                    w.K_13 = JpkKwota.ToString(rows[i, 9], "K_13", false, ref rowErrors);
+                    w.K_14 = JpkKwota.ToString(rows[i, 10], "K_14", false, ref rowErrors);
                     // Amounts come in pairs, such as K_15 with K_16. Both cells of a pair pass the
                     // same two cells to isRequired, so the pair is checked together.
-                    w.K_15 = JpkKwota.ToString(o[i, 11], "K_15", isRequired(o[i, 11], o[i, 12]), ref text1);
-                    w.K_16 = JpkKwota.ToString(o[i, 12], "K_16", isRequired(o[i, 11], o[i, 12]), ref text1);
-                    w.K_17 = JpkKwota.ToString(o[i, 13], "K_17", isRequired(o[i, 13], o[i, 14]), ref text1);
-                    w.K_18 = JpkKwota.ToString(o[i, 14], "K_18", isRequired(o[i, 13], o[i, 14]), ref text1);
-                    w.K_19 = JpkKwota.ToString(o[i, 15], "K_19", isRequired(o[i, 15], o[i, 16]), ref text1);
-                    w.K_20 = JpkKwota.ToString(o[i, 16], "K_20", isRequired(o[i, 15], o[i, 16]), ref text1);
-                    w.K_21 = JpkKwota.ToString(o[i, 17], "K_21", false, ref text1);
-                    w.K_22 = JpkKwota.ToString(o[i, 18], "K_22", false, ref text1);
-                    w.K_23 = JpkKwota.ToString(o[i, 19], "K_23", isRequired(o[i, 19], o[i, 20]), ref text1);
-                    w.K_24 = JpkKwota.ToString(o[i, 20], "K_24", isRequired(o[i, 19], o[i, 20]), ref text1);
-                    w.K_25 = JpkKwota.ToString(o[i, 21], "K_25", isRequired(o[i, 21], o[i, 22]), ref text1);
-                    w.K_26 = JpkKwota.ToString(o[i, 22], "K_26", isRequired(o[i, 21], o[i, 22]), ref text1);
-                    w.K_27 = JpkKwota.ToString(o[i, 23], "K_27", isRequired(o[i, 23], o[i, 24]), ref text1);
-                    w.K_28 = JpkKwota.ToString(o[i, 24], "K_28", isRequired(o[i, 23], o[i, 24]), ref text1);
-                    w.K_29 = JpkKwota.ToString(o[i, 25], "K_29", isRequired(o[i, 25], o[i, 26]), ref text1);
-                    w.K_30 = JpkKwota.ToString(o[i, 26], "K_30", isRequired(o[i, 25], o[i, 26]), ref text1);
-                    w.K_31 = JpkKwota.ToString(o[i, 27], "K_31", false, ref text1);
-                    w.K_32 = JpkKwota.ToString(o[i, 28], "K_32", isRequired(o[i, 28], o[i, 29]), ref text1);
-                    w.K_33 = JpkKwota.ToString(o[i, 29], "K_33", isRequired(o[i, 28], o[i, 29]), ref text1);
-                    w.K_34 = JpkKwota.ToString(o[i, 30], "K_34", isRequired(o[i, 30], o[i, 31]), ref text1);
-                    w.K_35 = JpkKwota.ToString(o[i, 31], "K_35", isRequired(o[i, 30], o[i, 31]), ref text1);
-                    w.K_36 = JpkKwota.ToString(o[i, 32], "K_36", false, ref text1);
-                    w.K_37 = JpkKwota.ToString(o[i, 33], "K_37", false, ref text1);
-                    w.K_38 = JpkKwota.ToString(o[i, 34], "K_38", false, ref text1);
-                    w.K_39 = JpkKwota.ToString(o[i, 35], "K_39", false, ref text1);
+                    w.K_15 = JpkKwota.ToString(rows[i, 11], "K_15", isRequired(rows[i, 11], rows[i, 12]), ref rowErrors);
+                    w.K_16 = JpkKwota.ToString(rows[i, 12], "K_16", isRequired(rows[i, 11], rows[i, 12]), ref rowErrors);
+                    w.K_17 = JpkKwota.ToString(rows[i, 13], "K_17", isRequired(rows[i, 13], rows[i, 14]), ref rowErrors);
+                    w.K_18 = JpkKwota.ToString(rows[i, 14], "K_18", isRequired(rows[i, 13], rows[i, 14]), ref rowErrors);
+                    w.K_19 = JpkKwota.ToString(rows[i, 15], "K_19", isRequired(rows[i, 15], rows[i, 16]), ref rowErrors);
+                    w.K_20 = JpkKwota.ToString(rows[i, 16], "K_20", isRequired(rows[i, 15], rows[i, 16]), ref rowErrors);
+                    w.K_21 = JpkKwota.ToString(rows[i, 17], "K_21", false, ref rowErrors);
+                    w.K_22 = JpkKwota.ToString(rows[i, 18], "K_22", false, ref rowErrors);
+                    w.K_23 = JpkKwota.ToString(rows[i, 19], "K_23", isRequired(rows[i, 19], rows[i, 20]), ref rowErrors);
+                    w.K_24 = JpkKwota.ToString(rows[i, 20], "K_24", isRequired(rows[i, 19], rows[i, 20]), ref rowErrors);
+                    w.K_25 = JpkKwota.ToString(rows[i, 21], "K_25", isRequired(rows[i, 21], rows[i, 22]), ref rowErrors);
+                    w.K_26 = JpkKwota.ToString(rows[i, 22], "K_26", isRequired(rows[i, 21], rows[i, 22]), ref rowErrors);
+                    w.K_27 = JpkKwota.ToString(rows[i, 23], "K_27", isRequired(rows[i, 23], rows[i, 24]), ref rowErrors);
+                    w.K_28 = JpkKwota.ToString(rows[i, 24], "K_28", isRequired(rows[i, 23], rows[i, 24]), ref rowErrors);
+                    w.K_29 = JpkKwota.ToString(rows[i, 25], "K_29", isRequired(rows[i, 25], rows[i, 26]), ref rowErrors);
+                    w.K_30 = JpkKwota.ToString(rows[i, 26], "K_30", isRequired(rows[i, 25], rows[i, 26]), ref rowErrors);
+                    w.K_31 = JpkKwota.ToString(rows[i, 27], "K_31", false, ref rowErrors);
+                    w.K_32 = JpkKwota.ToString(rows[i, 28], "K_32", isRequired(rows[i, 28], rows[i, 29]), ref rowErrors);
+                    w.K_33 = JpkKwota.ToString(rows[i, 29], "K_33", isRequired(rows[i, 28], rows[i, 29]), ref rowErrors);
+                    w.K_34 = JpkKwota.ToString(rows[i, 30], "K_34", isRequired(rows[i, 30], rows[i, 31]), ref rowErrors);
+                    w.K_35 = JpkKwota.ToString(rows[i, 31], "K_35", isRequired(rows[i, 30], rows[i, 31]), ref rowErrors);
+                    w.K_36 = JpkKwota.ToString(rows[i, 32], "K_36", false, ref rowErrors);
+                    w.K_37 = JpkKwota.ToString(rows[i, 33], "K_37", false, ref rowErrors);
+                    w.K_38 = JpkKwota.ToString(rows[i, 34], "K_38", false, ref rowErrors);
+                    w.K_39 = JpkKwota.ToString(rows[i, 35], "K_39", false, ref rowErrors);
 
                     // The row number and this row's error text go into the buffer. The whole
                     // buffer is then written to A:B in one call after the loop.
-                    SetErrorAndNoColumn(ws, model.Naglowek, error, i, text1);
+                    SetErrorAndNoColumn(ws, model.Naglowek, error, i, rowErrors);
                     // The output tax total adds the tax column of each taxed pair, plus K_36 and
                     // K_37, and subtracts K_38 and K_39. For example, K_16 = 23, K_20 = 8 and K_38
                     // = 5 add 26 for the row.
@@ -265,18 +265,18 @@ namespace JPK.Excel.Readers
                 ws.RangeWrape("A5:A" + end, false);
 
                 model.SprzedazCtrl.LiczbaWierszySprzedazy = model.Sprzedaz.Count.ToString();
-                // The total's conversion error goes into the sheet-level text, not a row's error,
+                // The total's conversion error goes into the sheet-level errors, not a row's error,
                 // so it shows up in SprzedazCtrl.Error.
-                model.SprzedazCtrl.PodatekNalezny = JpkKwota.ToString(K16, "PodatekNalezny", true, ref text);
+                model.SprzedazCtrl.PodatekNalezny = JpkKwota.ToString(K16, "PodatekNalezny", true, ref errors);
 
                 // The row count and the tax total are written to row 2, in columns A and B.
                 ws.Cells[2, 1].Value = model.SprzedazCtrl.LiczbaWierszySprzedazy;
                 ws.Cells[2, 2].Value = JpkKwota.ToDouble(model.SprzedazCtrl.PodatekNalezny);
             }
 
-            if (text != "")
+            if (errors != "")
             {
-                model.SprzedazCtrl.Error = text;
+                model.SprzedazCtrl.Error = errors;
                 model.Naglowek.HasError = true;
             }
             CloseWorkSheet(ws);
@@ -284,7 +284,7 @@ namespace JPK.Excel.Readers
 
         private void getZakup()
         {
-            string text = "";
+            string errors = "";
             ExcelWorksheet ws = getWorkSheet(excelWorkBook, 3, "Zakup");
             ws.Protection.IsProtected = false;
             int end = getLastRowId(ws);
@@ -303,32 +303,32 @@ namespace JPK.Excel.Readers
 
                 double K46 = 0;
                 // Columns C through P give 14 columns, indexed 0 to 13 below.
-                object[,] o = ws.GetRangeAsArray("C5:P" + end);
-                object[,] error = new object[o.GetLength(0), 2];
-                for (int i = 0; i < o.GetLength(0); i++)
+                object[,] rows = ws.GetRangeAsArray("C5:P" + end);
+                object[,] error = new object[rows.GetLength(0), 2];
+                for (int i = 0; i < rows.GetLength(0); i++)
                 {
-                    string text1 = "";
+                    string rowErrors = "";
                     var w = new ZakupItem();
                     w.LpZakupu = (i + 1).ToString();
-                    w.NrDostawcy = JpkString.ToString(o[i, 0], "Nr Dostawcy", true, ref text1);
-                    w.NazwaDostawcy = JpkString.ToString(o[i, 1], "Nazwa Dostawcy", true, ref text1);
-                    w.AdresDostawcy = JpkString.ToString(o[i, 2], "Adres Dostawcy", true, ref text1);
-                    w.DowodZakupu = JpkString.ToString(o[i, 3], "Dowod Zakupu", true, ref text1);
-                    w.DataZakupu = JpkDate.ToString(o[i, 4], "Data Zakupu", true, ref text1);
-                    w.DataWplywu = JpkDate.ToString(o[i, 5], "Data Wplywu", false, ref text1);
+                    w.NrDostawcy = JpkString.ToString(rows[i, 0], "Nr Dostawcy", true, ref rowErrors);
+                    w.NazwaDostawcy = JpkString.ToString(rows[i, 1], "Nazwa Dostawcy", true, ref rowErrors);
+                    w.AdresDostawcy = JpkString.ToString(rows[i, 2], "Adres Dostawcy", true, ref rowErrors);
+                    w.DowodZakupu = JpkString.ToString(rows[i, 3], "Dowod Zakupu", true, ref rowErrors);
+                    w.DataZakupu = JpkDate.ToString(rows[i, 4], "Data Zakupu", true, ref rowErrors);
+                    w.DataWplywu = JpkDate.ToString(rows[i, 5], "Data Wplywu", false, ref rowErrors);
 
                     // K_43/K_44 and K_45/K_46 are value and tax pairs, checked together through
                     // isRequired.
-                    w.K_43 = JpkKwota.ToString(o[i, 6], "K_43", isRequired(o[i, 6], o[i, 7]), ref text1);
-                    w.K_44 = JpkKwota.ToString(o[i, 7], "K_44", isRequired(o[i, 6], o[i, 7]), ref text1);
-                    w.K_45 = JpkKwota.ToString(o[i, 8], "K_45", isRequired(o[i, 8], o[i, 9]), ref text1);
-                    w.K_46 = JpkKwota.ToString(o[i, 9], "K_46", isRequired(o[i, 8], o[i, 9]), ref text1);
-                    w.K_47 = JpkKwota.ToString(o[i, 10], "K_47", false, ref text1);
-                    w.K_48 = JpkKwota.ToString(o[i, 11], "K_48", false, ref text1);
-                    w.K_49 = JpkKwota.ToString(o[i, 12], "K_49", false, ref text1);
-                    w.K_50 = JpkKwota.ToString(o[i, 13], "K_50", false, ref text1);
+                    w.K_43 = JpkKwota.ToString(rows[i, 6], "K_43", isRequired(rows[i, 6], rows[i, 7]), ref rowErrors);
+                    w.K_44 = JpkKwota.ToString(rows[i, 7], "K_44", isRequired(rows[i, 6], rows[i, 7]), ref rowErrors);
+                    w.K_45 = JpkKwota.ToString(rows[i, 8], "K_45", isRequired(rows[i, 8], rows[i, 9]), ref rowErrors);
+                    w.K_46 = JpkKwota.ToString(rows[i, 9], "K_46", isRequired(rows[i, 8], rows[i, 9]), ref rowErrors);
+                    w.K_47 = JpkKwota.ToString(rows[i, 10], "K_47", false, ref rowErrors);
+                    w.K_48 = JpkKwota.ToString(rows[i, 11], "K_48", false, ref rowErrors);
+                    w.K_49 = JpkKwota.ToString(rows[i, 12], "K_49", false, ref rowErrors);
+                    w.K_50 = JpkKwota.ToString(rows[i, 13], "K_50", false, ref rowErrors);
 
-                    SetErrorAndNoColumn(ws, model.Naglowek, error, i, text1);
+                    SetErrorAndNoColumn(ws, model.Naglowek, error, i, rowErrors);
                     // The input tax total adds K_44, K_46 and K_47 through K_50. For example, K_44
                     // = 23 and K_48 = 2 give 25 for the row.
                     K46 += w.K_44.ToDouble();
@@ -344,15 +344,15 @@ namespace JPK.Excel.Readers
                 ws.RangeWrape("A5:A" + end, false);
 
                 model.ZakupCtrl.LiczbaWierszyZakupow = model.Zakup.Count.ToString();
-                model.ZakupCtrl.PodatekNaliczony = JpkKwota.ToString(K46, "PodatekNaliczony", true, ref text);
+                model.ZakupCtrl.PodatekNaliczony = JpkKwota.ToString(K46, "PodatekNaliczony", true, ref errors);
 
                 ws.Cells[2, 1].Value = model.ZakupCtrl.LiczbaWierszyZakupow;
                 ws.Cells[2, 2].Value = JpkKwota.ToDouble(model.ZakupCtrl.PodatekNaliczony);
             }
 
-            if (text != "")
+            if (errors != "")
             {
-                model.ZakupCtrl.Error = text;
+                model.ZakupCtrl.Error = errors;
                 model.Naglowek.HasError = true;
             }
             CloseWorkSheet(ws);
