@@ -111,28 +111,28 @@ namespace JPK.Excel.Readers
             return false;
         }
 
-        protected void SetErrorColumn(ExcelWorksheet excelWorkSheet, NaglowekModel model, object[,] data2, int i, string errorMessage)
+        protected void SetErrorColumn(ExcelWorksheet excelWorkSheet, NaglowekModel model, object[,] columns, int i, string errorMessage)
         {
-            data2[i, 0] = null;
+            columns[i, 0] = null;
 
             if (errorMessage != "")
             {
                 model.HasError = true;
-                data2[i, 0] = errorMessage;
+                columns[i, 0] = errorMessage;
             }
         }
 
-        protected void SetErrorAndNoColumn(ExcelWorksheet excelWorkSheet, NaglowekModel model, object[,] data2, int i, string errorMessage)
+        protected void SetErrorAndNoColumn(ExcelWorksheet excelWorkSheet, NaglowekModel model, object[,] columns, int i, string errorMessage)
         {
             // Column 1 receives a 1-based row number (row index 0 becomes 1); column 0 is cleared
             // unless an error message is given.
-            data2[i, 1] = i + 1;
-            data2[i, 0] = null;
+            columns[i, 1] = i + 1;
+            columns[i, 0] = null;
 
             if (errorMessage != "")
             {
                 model.HasError = true;
-                data2[i, 0] = errorMessage;
+                columns[i, 0] = errorMessage;
             }
         }
     }

@@ -183,7 +183,7 @@ namespace JPK.Excel.Readers
                 object[,] data = worksheet.GetRangeAsArray("C5:F" + lastRow);
 
                 var id = new object[data.GetLength(0), 2];
-                var finaba = new object[data.GetLength(0), 1];
+                var salda = new object[data.GetLength(0), 1];
 
                 // The running balance starts from the opening balance. For example, opening 100
                 // with lines +50 and -30 gives balances 150 and 120. Credits total 50, debits
@@ -207,7 +207,7 @@ namespace JPK.Excel.Readers
                     saldo += kwota;
                     item.SaldoOperacji = JpkKwota.ToString(saldo, "Saldo Operacji", true, ref err);
 
-                    finaba[i, 0] = item.SaldoOperacji;
+                    salda[i, 0] = item.SaldoOperacji;
 
                     // A zero amount falls into the debit branch, but it adds nothing to either
                     // total.
@@ -224,7 +224,7 @@ namespace JPK.Excel.Readers
                 // The row numbers, errors and balances are written in one block each, matching the
                 // rows read from C5:F.
                 worksheet.SetRangeValue("A5:B" + lastRow, id);
-                worksheet.SetRangeValue("G5:G" + lastRow, finaba);
+                worksheet.SetRangeValue("G5:G" + lastRow, salda);
                 worksheet.RangeWrape("A5:A" + lastRow, false);
 
 
