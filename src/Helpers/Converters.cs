@@ -18,7 +18,7 @@ namespace JPK.Helpers
             {
                 // Dots are swapped for the current culture's decimal separator before parsing, so
                 // "12.5" reads as 12.5 in every culture.
-                return double.Parse(value.Replace(".", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator).ToString());
+                return double.Parse(value.Replace(".", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator));
             }
             catch { }
 
@@ -34,7 +34,7 @@ namespace JPK.Helpers
             {
                 // Same rule as the string overload, applied to the value's ToString text, so a
                 // boxed double is formatted and then parsed again in the current culture.
-                return double.Parse(value.ToString().Replace(".", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator).ToString());
+                return double.Parse(value.ToString().Replace(".", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator));
             }
             catch { }
 

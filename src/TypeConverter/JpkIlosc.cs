@@ -25,7 +25,7 @@ namespace JPK.TypeConverter
             {
                 // Swapping "." for the local separator lets "1.5" parse under a comma culture. In
                 // such a culture a thousands separator makes Parse fail or misread the number.
-                return Double.Parse(value.ToString().Replace(".", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator).ToString());
+                return Double.Parse(value.ToString().Replace(".", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator));
             }
             catch
             {
@@ -49,7 +49,7 @@ namespace JPK.TypeConverter
             {
                 // Six decimal places with a dot separator, for example 2,5 becomes 2.500000. The
                 // final Replace undoes a comma-decimal culture.
-                return Double.Parse(value.ToString().Replace(",", ".").Replace(".", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator).ToString()).ToString("0.000000").Replace(",", ".");
+                return Double.Parse(value.ToString().Replace(",", ".").Replace(".", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator)).ToString("0.000000").Replace(",", ".");
             }
             catch
             {

@@ -21,7 +21,7 @@ namespace JPK.TypeConverter
             }
             try
             {
-                return Double.Parse(value.Replace(".", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator).ToString());
+                return Double.Parse(value.Replace(".", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator));
             }
             catch
             {
@@ -44,7 +44,7 @@ namespace JPK.TypeConverter
             try
             {
                 // Output is two decimals with a dot, for example 1234.5 becomes 1234.50.
-                return Double.Parse(value.ToString().Replace(",", ".").Replace(".", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator).ToString()).ToString("0.00").Replace(",", ".");
+                return Double.Parse(value.ToString().Replace(",", ".").Replace(".", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator)).ToString("0.00").Replace(",", ".");
             }
             catch
             {
@@ -66,7 +66,7 @@ namespace JPK.TypeConverter
         {
             try
             {
-                return Double.Parse(value.Replace(".", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator).ToString());
+                return Double.Parse(value.Replace(".", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator));
             }
             catch { }
             return null;

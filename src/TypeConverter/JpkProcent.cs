@@ -20,7 +20,7 @@ namespace JPK.TypeConverter
             try
             {
                 // Same formatting as JpkKwota: two decimals with a dot.
-                return Double.Parse(value.ToString().Replace(",", ".").Replace(".", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator).ToString()).ToString("0.00").Replace(",", ".");
+                return Double.Parse(value.ToString().Replace(",", ".").Replace(".", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator)).ToString("0.00").Replace(",", ".");
             }
             catch
             {

@@ -21,7 +21,7 @@ namespace JPK.TypeConverter
             {
                 // int.Parse rejects any fractional part after the separator swap, so "12.50" is an
                 // error. Only whole numbers pass.
-                return int.Parse(value.ToString().Replace(".", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator).ToString()).ToString("0");
+                return int.Parse(value.ToString().Replace(".", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator)).ToString("0");
             }
             catch
             {

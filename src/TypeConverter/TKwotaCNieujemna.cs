@@ -23,7 +23,7 @@ namespace JPK.TypeConverter
             try
             {
                 // Int32.Parse accepts a sign, so negative values pass here as well.
-                return Int32.Parse(value.Replace(".", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator).ToString());
+                return Int32.Parse(value.Replace(".", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator));
             }
             catch
             {
@@ -46,7 +46,7 @@ namespace JPK.TypeConverter
             try
             {
                 // Whole numbers only, written without decimals.
-                return Int32.Parse(value.ToString().Replace(".", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator).ToString()).ToString("0");
+                return Int32.Parse(value.ToString().Replace(".", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator)).ToString("0");
             }
             catch
             {
@@ -68,7 +68,7 @@ namespace JPK.TypeConverter
         {
             try
             {
-                return Double.Parse(value.Replace(".", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator).ToString());
+                return Double.Parse(value.Replace(".", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator));
             }
             catch { }
             return null;
