@@ -230,12 +230,9 @@ namespace JPK.Excel.Writers.Validators
                             else
                             {
                                 // Each node that is not the order end tag clears the messages.
-                                // Errors raised outside an order row are kept for the order first.
-                                if (!String.IsNullOrEmpty(validationErrorMessage))
-                                {
-                                    orderError += validationErrorMessage;
-                                    result = false;
-                                }
+                                // Errors raised outside an order row are kept for the order
+                                // first; its end tag stores them and fails the result.
+                                orderError += validationErrorMessage;
                                 validationErrorMessage = "";
                                 validationWarningMessage = "";
                             }
