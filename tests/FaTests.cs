@@ -319,6 +319,16 @@ namespace JPK.Tests
             Assert.False(File.Exists(TempFile("fa3c.xml")));
             using (var package = new ExcelPackage(new FileInfo(xlsx)))
                 Assert.Contains("P_2AZ", (string)Sheet(package, "Zamowienia").Cells["A5"].Value);
+
+            // orders whose total is too long for the control sum: the validator marks the summary sheet
+            Edit(xlsx, p =>
+            {
+                Put(Sheet(p, "Zamowienia"), 5, "P_2AZ", "ZAM/1", "WartoscZamowienia", 6e17);
+                Put(Sheet(p, "Zamowienia"), 6, "WartoscZamowienia", 6e17);
+            });
+            Assert.False(ExcelToJpk(3, xlsx, TempFile("fa3d.xml")));
+            using (var package = new ExcelPackage(new FileInfo(xlsx)))
+                Assert.Contains("WartoscZamowien", (string)Sheet(package, "Walidacja").Cells["B8"].Value);
         }
 
         [Theory]

@@ -297,12 +297,14 @@ namespace JPK.Excel.Writers.Validators
             {
                 sheet.Protection.IsProtected = false;
 
-                // Column B holds one message per section. Rows 4 and 6 are left unwritten here,
-                // but the wrap range B2:B7 still covers them.
+                // Column B holds one message per section, the orders' control in row 8 as the Excel
+                // writer keeps it. Rows 4 and 6 are left unwritten here, but the wrap range B2:B7
+                // still covers them.
                 sheet.Cells[2, 2].Value = model.Naglowek.Error;
                 sheet.Cells[3, 2].Value = model.Podmiot.Error;
                 sheet.Cells[5, 2].Value = model.FakturaCtrl.Error;
                 sheet.Cells[7, 2].Value = model.FakturaWierszCtrl.Error;
+                sheet.Cells[8, 2].Value = model.ZamowienieCtrl.Error;
 
                 // Wrapping is applied so long messages stay readable in the cell.
                 sheet.RangeWrape("B2:B7");
