@@ -21,7 +21,7 @@ namespace JPK.Tests
     /// </summary>
     public class V7Tests : JpkTest
     {
-        private static readonly XNamespace Ns = "http://crd.gov.pl/wzor/2020/05/08/9393/";
+        private static XNamespace Ns(string form) { return "http://crd.gov.pl/wzor/2020/05/08/" + (form == "V7K" ? "9394/" : "9393/"); }
 
         /// <summary>A V7M/V7K file; the rows are built with Sprzedaz and Zakup.</summary>
         private string JpkFile(string form, string sprzedaz, string zakup, string kod = "JPK_VAT", string urzad = "1471")
@@ -29,7 +29,7 @@ namespace JPK.Tests
             bool k = form == "V7K";
             string path = TempFile(form + ".xml");
             File.WriteAllText(path, "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" +
-                "<JPK xmlns=\"http://crd.gov.pl/wzor/2020/05/08/9393/\" xmlns:etd=\"http://crd.gov.pl/xml/schematy/dziedzinowe/mf/2020/03/11/eD/DefinicjeTypy/\">" +
+                $"<JPK xmlns=\"{Ns(form)}\" xmlns:etd=\"http://crd.gov.pl/xml/schematy/dziedzinowe/mf/2020/03/11/eD/DefinicjeTypy/\">" +
                 $"<Naglowek><KodFormularza kodSystemowy=\"JPK_{form} (1)\" wersjaSchemy=\"1-2E\">{kod}</KodFormularza><WariantFormularza>1</WariantFormularza>" +
                 "<DataWytworzeniaJPK>2024-02-01T10:00:00</DataWytworzeniaJPK><NazwaSystemu>System</NazwaSystemu><CelZlozenia poz=\"P_7\">1</CelZlozenia>" +
                 $"<KodUrzedu>{urzad}</KodUrzedu><Rok>2024</Rok><Miesiac>3</Miesiac></Naglowek>" +
@@ -159,22 +159,23 @@ namespace JPK.Tests
 
             Assert.True(ExcelToJpk(form, FilledWorkbook(form), xml));
 
+            XNamespace ns = Ns(form);
             var jpk = XDocument.Load(xml).Root;
-            var naglowek = jpk.Element(Ns + "Naglowek");
-            Assert.Equal($"JPK_{form} (1)", (string)naglowek.Element(Ns + "KodFormularza").Attribute("kodSystemowy"));
-            Assert.Equal(new[] { "1471", "2024", "3" }, new[] { "KodUrzedu", "Rok", "Miesiac" }.Select(n => (string)naglowek.Element(Ns + n)));
-            Assert.Equal("1111111111", (string)jpk.Element(Ns + "Podmiot1").Element(Ns + "OsobaNiefizyczna").Element(Ns + "NIP"));
-            var deklaracja = jpk.Element(Ns + "Deklaracja");
-            Assert.Equal(form == "V7K" ? "1" : null, (string)deklaracja.Element(Ns + "Naglowek").Element(Ns + "Kwartal"));
-            Assert.Equal(new[] { "1000", "230", "230", "184", "0" }, new[] { "P_15", "P_16", "P_38", "P_51", "P_69" }.Select(n => (string)deklaracja.Element(Ns + "PozycjeSzczegolowe").Element(Ns + n)));
-            var ewidencja = jpk.Element(Ns + "Ewidencja");
-            var sprzedaz = ewidencja.Elements(Ns + "SprzedazWiersz").ToList();
-            Assert.Equal(new[] { "FS/1", "FS/2" }, sprzedaz.Select(w => (string)w.Element(Ns + "DowodSprzedazy")));
-            Assert.Equal(new[] { "2024-03-01", "2024-03-02" }, sprzedaz.Select(w => (string)w.Element(Ns + "DataWystawienia")));
-            Assert.Equal(new[] { "1", "500.00", "115.00" }, new[] { "GTU_01", "K_15", "K_16" }.Select(n => (string)sprzedaz[1].Element(Ns + n)));
-            Assert.Equal(new[] { "2", "230.00" }, ewidencja.Element(Ns + "SprzedazCtrl").Elements().Select(e => e.Value));
-            Assert.Equal(new[] { "FZ/1", "FZ/2" }, ewidencja.Elements(Ns + "ZakupWiersz").Select(w => (string)w.Element(Ns + "DowodZakupu")));
-            Assert.Equal(new[] { "2", "92.00" }, ewidencja.Element(Ns + "ZakupCtrl").Elements().Select(e => e.Value));
+            var naglowek = jpk.Element(ns + "Naglowek");
+            Assert.Equal($"JPK_{form} (1)", (string)naglowek.Element(ns + "KodFormularza").Attribute("kodSystemowy"));
+            Assert.Equal(new[] { "1471", "2024", "3" }, new[] { "KodUrzedu", "Rok", "Miesiac" }.Select(n => (string)naglowek.Element(ns + n)));
+            Assert.Equal("1111111111", (string)jpk.Element(ns + "Podmiot1").Element(ns + "OsobaNiefizyczna").Element(ns + "NIP"));
+            var deklaracja = jpk.Element(ns + "Deklaracja");
+            Assert.Equal(form == "V7K" ? "1" : null, (string)deklaracja.Element(ns + "Naglowek").Element(ns + "Kwartal"));
+            Assert.Equal(new[] { "1000", "230", "230", "184", "0" }, new[] { "P_15", "P_16", "P_38", "P_51", "P_69" }.Select(n => (string)deklaracja.Element(ns + "PozycjeSzczegolowe").Element(ns + n)));
+            var ewidencja = jpk.Element(ns + "Ewidencja");
+            var sprzedaz = ewidencja.Elements(ns + "SprzedazWiersz").ToList();
+            Assert.Equal(new[] { "FS/1", "FS/2" }, sprzedaz.Select(w => (string)w.Element(ns + "DowodSprzedazy")));
+            Assert.Equal(new[] { "2024-03-01", "2024-03-02" }, sprzedaz.Select(w => (string)w.Element(ns + "DataWystawienia")));
+            Assert.Equal(new[] { "1", "500.00", "115.00" }, new[] { "GTU_01", "K_15", "K_16" }.Select(n => (string)sprzedaz[1].Element(ns + n)));
+            Assert.Equal(new[] { "2", "230.00" }, ewidencja.Element(ns + "SprzedazCtrl").Elements().Select(e => e.Value));
+            Assert.Equal(new[] { "FZ/1", "FZ/2" }, ewidencja.Elements(ns + "ZakupWiersz").Select(w => (string)w.Element(ns + "DowodZakupu")));
+            Assert.Equal(new[] { "2", "92.00" }, ewidencja.Element(ns + "ZakupCtrl").Elements().Select(e => e.Value));
         }
 
         [Theory, InlineData("V7M"), InlineData("V7K")]
@@ -269,9 +270,10 @@ namespace JPK.Tests
 
             string xml = TempFile("demo.xml");
             Assert.True(ExcelToJpk(form, FilledWorkbook(form, sprzedazRows: 3), xml));
-            var ewidencja = XDocument.Load(xml).Root.Element(Ns + "Ewidencja");
-            Assert.Equal(AppConfig.DemoCreatorLinesNo, ewidencja.Elements(Ns + "SprzedazWiersz").Count());
-            Assert.Equal(AppConfig.DemoCreatorLinesNo.ToString(), (string)ewidencja.Element(Ns + "SprzedazCtrl").Element(Ns + "LiczbaWierszySprzedazy"));
+            XNamespace ns = Ns(form);
+            var ewidencja = XDocument.Load(xml).Root.Element(ns + "Ewidencja");
+            Assert.Equal(AppConfig.DemoCreatorLinesNo, ewidencja.Elements(ns + "SprzedazWiersz").Count());
+            Assert.Equal(AppConfig.DemoCreatorLinesNo.ToString(), (string)ewidencja.Element(ns + "SprzedazCtrl").Element(ns + "LiczbaWierszySprzedazy"));
 
             var rows = Enumerable.Repeat("1.00", 7).ToArray();
             using (var reader = XmlReader(form, JpkFile(form, Sprzedaz(null, rows), Zakup(rows))))

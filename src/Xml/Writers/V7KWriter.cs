@@ -33,7 +33,7 @@ namespace JPK.Xml.Writers
                 // Every later element written without a namespace argument carries no prefix, so
                 // in the output it falls under this default namespace. Passing a different
                 // namespace to any of those calls would move that element out of it.
-                writer.WriteStartElement("JPK", "http://crd.gov.pl/wzor/2020/05/08/9393/");
+                writer.WriteStartElement("JPK", "http://crd.gov.pl/wzor/2020/05/08/9394/");
 
                 // Elements are emitted strictly in call order, so the sequence of these calls is
                 // the sequence in the file. Reordering lines anywhere in this method changes the
